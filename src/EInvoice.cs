@@ -1,8 +1,8 @@
-using Encryption;
-using Integration.GSP_Registration;
 using Newtonsoft.Json;
 using System;
+using System.Collections.Generic;
 using System.Data.SqlClient;
+using System.Runtime.Serialization;
 using System.Web.Script.Serialization;
 
 namespace Integration
@@ -391,6 +391,552 @@ namespace Integration
                     // caller's original casing and any surrounding spaces.
                     return new IntegrationRetObject(IntegrationReturnCode.Error, @"E-Invoice is restricted for GSTIN: '" + GSTIN + @"'");
                 }
+
+                #region EInvoice Responses
+                /// <summary>
+                /// Authentication reply. A Status of 0 or a blank Data.AuthToken is treated as
+                /// failure.
+                /// </summary>
+                [DataContract]
+                public class RespAuthPl
+                {
+                    [DataMember]
+                    public int Status;
+                    [DataMember]
+                    public RespAuthDataPl Data;
+                }
+
+                /// <summary>
+                /// The Data part of RespAuthPl.
+                /// </summary>
+                [DataContract]
+                public class RespAuthDataPl
+                {
+                    [DataMember]
+                    public string AuthToken;
+                }
+                #endregion
+
+                #region EInvoice Inputs
+                /// <summary>
+                /// Lookup request: the credentials plus one row per document to fetch.
+                /// </summary>
+                public class GetInfoInput
+                {
+                    public string userGstin;
+                    public string token;
+                    public string einv_user_name;
+                    public string einv_password;
+                    public List<DetailInfo> detail;
+
+                    /// <summary>
+                    /// One document to look up. docNum and docDate are put into the URL as given.
+                    /// </summary>
+                    public class DetailInfo
+                    {
+                        public string bill_id;
+                        public string docNum;
+                        public string docDate;
+                    }
+                }
+
+                /// <summary>
+                /// One voucher to turn into an UploadMain. Pins and state codes are plain integers;
+                /// dates in the year 2000 or earlier count as not set.
+                /// </summary>
+                public class EInvoiceDataInput
+                {
+                    public string vid;
+                    public string vno;
+                    public DateTime vdate;
+                    public string irn;
+                    public DateTime cancel_dt;
+                    public bool approved;
+                    public InvoiceType invoice_type;
+                    public SupplyType supply_type;
+                    public bool rcm_applicable;
+                    public bool e_commerce_supply;
+                    public string e_comm_party_gst;
+                    public bool export_case;
+                    public bool inclusive_case;
+                    public bool tax_charge_from_party;
+
+                    public string location_name;
+                    public string location_gst_no;
+                    public string location_address_1;
+                    public string location_address_2;
+                    public string location_state_name;
+                    public int location_pin;
+                    public int location_state_code;
+                    public string location_phone;
+                    public string location_email;
+
+                    public string party_name;
+                    public string party_gst_no;
+                    public string party_address_1;
+                    public string party_address_2;
+                    public string party_state_name;
+                    public int party_pin;
+                    public int party_state_code;
+                    public int place_of_supply_state_code;
+                    public string party_phone;
+                    public string party_email;
+                    public string party_country;
+
+                    public string dispatch_from_name;
+                    public string dispatch_from_address_1;
+                    public string dispatch_from_city_name;
+                    public int dispatch_from_pin;
+                    public int dispatch_from_state_code;
+
+                    public string party_shipping_name;
+                    public string party_shipping_gst_no;
+                    public string party_shipping_address_1;
+                    public string party_shipping_address_2;
+                    public string party_shipping_state_name;
+                    public int party_shipping_pin;
+                    public int party_shipping_state_code;
+
+                    public string export_transporter_doc_no;
+                    public DateTime export_transporter_doc_date;
+                    public string port_of_discharge;
+                    public string currency_code;
+
+                    public EWay.TransMode trans_mode;
+                    public int distance;
+                    public string transporter_name;
+                    public string transporter_gstn;
+                    public string transporter_doc_no;
+                    public DateTime transporter_doc_date;
+                    public string vehicle_no;
+
+                    public double bill_amount;
+                    public double cur_bill_amount;
+                    public double discount_after_tax;
+                    public double othchrg_after_tax;
+                    public double round_off;
+                    public List<EInvoiceDataDetailInput> detail;
+                }
+
+                /// <summary>
+                /// One item line of an EInvoiceDataInput.
+                /// </summary>
+                public class EInvoiceDataDetailInput
+                {
+                    public string item_description;
+                    public bool is_service_item;
+                    public string hsn_code;
+                    public string barcode;
+                    public string unit_name;
+                    public double qty;
+                    public double free_qty;
+                    public double rate;
+                    public double mrp;
+                    public double amount;
+                    public double taxable;
+                    public double discount_before_tax;
+                    public double othchrg_before_tax;
+                    public double othchrg_after_tax;
+                    public double tax_rate;
+                    public double tax_amount;
+                    public double cgst_tax_amount;
+                    public double sgst_tax_amount;
+                    public double igst_tax_amount;
+                    public double cess_rate;
+                    public double cess_amount;
+                    public string order_no;
+                    public string batch_no;
+                    public DateTime batch_expiry_date;
+                }
+                #endregion
+
+                #region EInvoice Upload
+                /// <summary>
+                /// One invoice as uploaded. Member names are the e-invoice schema's keys. bill_id
+                /// and Irn have no DataMember and are not sent. Optional sections are left out
+                /// when null.
+                /// </summary>
+                [DataContract]
+                public class UploadMain
+                {
+                    [DataMember]
+                    public string Version;
+                    public string bill_id;
+                    public string Irn;
+                    [DataMember]
+                    public UploadTranDetail TranDtls;
+                    [DataMember]
+                    public UploadDocDetail DocDtls;
+                    [DataMember]
+                    public UploadSellerDetail SellerDtls;
+                    [DataMember]
+                    public UploadBuyerDetail BuyerDtls;
+                    [DataMember(EmitDefaultValue = false)]
+                    public UploadDispDetail DispDtls;
+                    [DataMember(EmitDefaultValue = false)]
+                    public UploadShipDetail ShipDtls;
+                    [DataMember(EmitDefaultValue = false)]
+                    public UploadPayDetail PayDtls;
+                    [DataMember(EmitDefaultValue = false)]
+                    public UploadRefDetail RefDtls;
+                    [DataMember(EmitDefaultValue = false)]
+                    public UploadExpDetail ExpDtls;
+                    [DataMember(EmitDefaultValue = false)]
+                    public UploadEwbDetail EwbDtls;
+                    [DataMember]
+                    public List<UploadItemDetail> ItemList;
+                    [DataMember]
+                    public UploadValDetail ValDtls;
+
+                    /// <summary>
+                    /// Every section that GetEInvoice fills is allocated, so it can be filled
+                    /// without null checks; PayDtls and RefDtls stay null.
+                    /// </summary>
+                    public UploadMain()
+                    {
+                        TranDtls = new UploadTranDetail();
+                        DocDtls = new UploadDocDetail();
+                        SellerDtls = new UploadSellerDetail();
+                        BuyerDtls = new UploadBuyerDetail();
+                        DispDtls = new UploadDispDetail();
+                        ShipDtls = new UploadShipDetail();
+                        ExpDtls = new UploadExpDetail();
+                        EwbDtls = new UploadEwbDetail();
+                        ItemList = new List<UploadItemDetail>();
+                        ValDtls = new UploadValDetail();
+                    }
+                }
+
+                [DataContract]
+                public class UploadTranDetail
+                {
+                    [DataMember]
+                    public string TaxSch;
+                    [DataMember]
+                    public string SupTyp;
+                    [DataMember]
+                    public string RegRev;
+                    [DataMember]
+                    public string EcmGstin;
+                    [DataMember]
+                    public string IgstOnIntra;
+                }
+
+                [DataContract]
+                public class UploadDocDetail
+                {
+                    [DataMember]
+                    public string Typ;
+                    [DataMember]
+                    public string No;
+                    /// <summary>
+                    /// Text in the dd/MM/yyyy pattern, or null when the date is not set.
+                    /// </summary>
+                    [DataMember]
+                    public string Dt;
+                }
+
+                [DataContract]
+                public class UploadSellerDetail
+                {
+                    [DataMember]
+                    public string Gstin;
+                    [DataMember]
+                    public string LglNm;
+                    [DataMember]
+                    public string TrdNm;
+                    [DataMember]
+                    public string Addr1;
+                    [DataMember]
+                    public string Addr2;
+                    [DataMember]
+                    public string Loc;
+                    [DataMember]
+                    public int Pin;
+                    /// <summary>
+                    /// The state code as two-digit text, for example "07".
+                    /// </summary>
+                    [DataMember]
+                    public string Stcd;
+                    [DataMember]
+                    public string Ph;
+                    [DataMember]
+                    public string Em;
+                }
+
+                [DataContract]
+                public class UploadBuyerDetail
+                {
+                    [DataMember]
+                    public string Gstin;
+                    [DataMember]
+                    public string LglNm;
+                    [DataMember]
+                    public string TrdNm;
+                    /// <summary>
+                    /// The place-of-supply state code as two-digit text.
+                    /// </summary>
+                    [DataMember]
+                    public string Pos;
+                    [DataMember]
+                    public string Addr1;
+                    [DataMember]
+                    public string Addr2;
+                    [DataMember]
+                    public string Loc;
+                    [DataMember]
+                    public int Pin;
+                    [DataMember]
+                    public string Stcd;
+                    [DataMember]
+                    public string Ph;
+                    [DataMember]
+                    public string Em;
+                }
+
+                [DataContract]
+                public class UploadDispDetail
+                {
+                    [DataMember]
+                    public string Nm;
+                    [DataMember]
+                    public string Addr1;
+                    [DataMember]
+                    public string Addr2;
+                    [DataMember]
+                    public string Loc;
+                    [DataMember]
+                    public int Pin;
+                    [DataMember]
+                    public string Stcd;
+                }
+
+                [DataContract]
+                public class UploadShipDetail
+                {
+                    [DataMember]
+                    public string Gstin;
+                    [DataMember]
+                    public string LglNm;
+                    [DataMember]
+                    public string TrdNm;
+                    [DataMember]
+                    public string Addr1;
+                    [DataMember]
+                    public string Addr2;
+                    [DataMember]
+                    public string Loc;
+                    [DataMember]
+                    public int Pin;
+                    [DataMember]
+                    public string Stcd;
+                }
+
+                /// <summary>
+                /// Payment details are never filled by this code, so no members are defined.
+                /// </summary>
+                [DataContract]
+                public class UploadPayDetail
+                {
+                }
+
+                /// <summary>
+                /// Reference details are never filled by this code, so no members are defined.
+                /// </summary>
+                [DataContract]
+                public class UploadRefDetail
+                {
+                }
+
+                [DataContract]
+                public class UploadExpDetail
+                {
+                    [DataMember]
+                    public string ShipBNo;
+                    /// <summary>
+                    /// Text in the dd/MM/yyyy pattern, or null when not set.
+                    /// </summary>
+                    [DataMember]
+                    public string ShipBDt;
+                    [DataMember]
+                    public string Port;
+                    [DataMember]
+                    public string RefClm;
+                    [DataMember]
+                    public string ForCur;
+                    [DataMember]
+                    public string CntCode;
+                    [DataMember]
+                    public double ExpDuty;
+                }
+
+                [DataContract]
+                public class UploadEwbDetail
+                {
+                    [DataMember]
+                    public string TransId;
+                    [DataMember]
+                    public string TransName;
+                    /// <summary>
+                    /// The transport mode code as text: "1" road, "2" rail, "3" air, "4" ship.
+                    /// </summary>
+                    [DataMember]
+                    public string TransMode;
+                    [DataMember]
+                    public int Distance;
+                    [DataMember]
+                    public string TransDocNo;
+                    [DataMember]
+                    public string TransDocDt;
+                    [DataMember]
+                    public string VehNo;
+                    [DataMember]
+                    public string VehType;
+                }
+
+                /// <summary>
+                /// One item line. BchDtls is allocated up front and set to null when there is no
+                /// batch.
+                /// </summary>
+                [DataContract]
+                public class UploadItemDetail
+                {
+                    [DataMember]
+                    public string SlNo;
+                    [DataMember]
+                    public string PrdDesc;
+                    [DataMember]
+                    public string IsServc;
+                    [DataMember]
+                    public string HsnCd;
+                    [DataMember]
+                    public string Barcde;
+                    [DataMember]
+                    public double Qty;
+                    [DataMember]
+                    public double FreeQty;
+                    [DataMember]
+                    public string Unit;
+                    [DataMember]
+                    public double UnitPrice;
+                    [DataMember]
+                    public double TotAmt;
+                    [DataMember]
+                    public double Discount;
+                    [DataMember]
+                    public double PreTaxVal;
+                    [DataMember]
+                    public double AssAmt;
+                    [DataMember]
+                    public double GstRt;
+                    [DataMember]
+                    public double IgstAmt;
+                    [DataMember]
+                    public double CgstAmt;
+                    [DataMember]
+                    public double SgstAmt;
+                    [DataMember]
+                    public double CesRt;
+                    [DataMember]
+                    public double CesAmt;
+                    [DataMember]
+                    public double CesNonAdvlAmt;
+                    [DataMember]
+                    public double StateCesRt;
+                    [DataMember]
+                    public double StateCesAmt;
+                    [DataMember]
+                    public double StateCesNonAdvlAmt;
+                    [DataMember]
+                    public double OthChrg;
+                    [DataMember]
+                    public double TotItemVal;
+                    [DataMember]
+                    public string OrdLineRef;
+                    [DataMember(EmitDefaultValue = false)]
+                    public UploadBatchDetail BchDtls;
+                    [DataMember(EmitDefaultValue = false)]
+                    public List<UploadAttribDetail> AttribDtls;
+
+                    public UploadItemDetail()
+                    {
+                        BchDtls = new UploadBatchDetail();
+                    }
+                }
+
+                [DataContract]
+                public class UploadBatchDetail
+                {
+                    [DataMember]
+                    public string Nm;
+                    [DataMember]
+                    public string ExpDt;
+                    [DataMember]
+                    public string WrDt;
+                }
+
+                /// <summary>
+                /// Attribute details are never filled by this code, so no members are defined.
+                /// </summary>
+                [DataContract]
+                public class UploadAttribDetail
+                {
+                }
+
+                [DataContract]
+                public class UploadValDetail
+                {
+                    [DataMember]
+                    public double AssVal;
+                    [DataMember]
+                    public double CgstVal;
+                    [DataMember]
+                    public double SgstVal;
+                    [DataMember]
+                    public double IgstVal;
+                    [DataMember]
+                    public double CesVal;
+                    [DataMember]
+                    public double StCesVal;
+                    [DataMember]
+                    public double Discount;
+                    [DataMember]
+                    public double OthChrg;
+                    [DataMember]
+                    public double RndOffAmt;
+                    [DataMember]
+                    public double TotInvVal;
+                    [DataMember]
+                    public double TotInvValFc;
+                }
+                #endregion
+
+                #region EInvoice Codes
+                /// <summary>
+                /// Sent by name as DocDtls.Typ. None is refused.
+                /// </summary>
+                public enum InvoiceType
+                {
+                    None,
+                    INV,
+                    CRN,
+                    DBN
+                }
+
+                /// <summary>
+                /// Sent by name as TranDtls.SupTyp.
+                /// </summary>
+                public enum SupplyType
+                {
+                    None,
+                    B2B,
+                    SEZWP,
+                    SEZWOP,
+                    EXPWP,
+                    EXPWOP,
+                    DEXP
+                }
+                #endregion
             }
         }
     }

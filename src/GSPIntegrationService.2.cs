@@ -31,7 +31,7 @@ namespace Integration {
                     request.ContentType = "application/json";
                     request.Method = rtype.ToString().ToUpper();
 
-                    if (rtype != requestType.GET && dataString.Length > 0) {
+                    if (rtype != requestType.Get && dataString.Length > 0) {
                         request.ContentLength = originalByteData.Length;
                         using (requestStream = request.GetRequestStream()) {
                             requestStream.Write(originalByteData, 0, originalByteData.Length);
@@ -77,6 +77,10 @@ namespace Integration {
                     if (response != null) response.Close();
                 }
                 return resp;
+            }
+
+            private static string postData(string url, string dataString, requestType rtype) {
+                return PostData(url, dataString, rtype).Content;
             }
 
             private static byte[] postDataGetByteArray(string url, string dataString, requestType rtype) {

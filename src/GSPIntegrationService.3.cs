@@ -24,6 +24,7 @@ namespace Integration
                 //Inner Class
                 public partial class Save
                 {                    
+                    [DataContractAttribute]
                     public partial class EligibleITC4
                     {
                         /// <summary>
@@ -38,6 +39,11 @@ namespace Integration
                             itc_net = new NetITCDetail();
                             itc_inelg = new List<Detail>();
                         }
+
+                        [DataMemberAttribute] public List<Detail> itc_avl;
+                        [DataMemberAttribute] public List<Detail> itc_rev;
+                        [DataMemberAttribute] public NetITCDetail itc_net;
+                        [DataMemberAttribute] public List<Detail> itc_inelg;
 
                         [DataContractAttribute]
                         //Inner Class
@@ -117,6 +123,14 @@ namespace Integration
                             [DataMemberAttribute] public double samt;
                             [DataMemberAttribute] public double csamt;
                         }                                                      
+                    }
+
+                    [DataContractAttribute]
+                    //Inner Class
+                    public class clsLateFeeDetail
+                    {
+                        [DataMemberAttribute] public double camt;
+                        [DataMemberAttribute] public double samt;
                     }
                 }   
 

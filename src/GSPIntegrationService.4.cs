@@ -9,7 +9,6 @@ using System.Net.Security;
 using System.Reflection;
 using System.Security.Cryptography;
 using System.Web;
-using PaytmChecksum;
 using MarketplaceWebService;
 using MarketplaceWebService.Model;
 
