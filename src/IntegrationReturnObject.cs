@@ -8,6 +8,11 @@ using System.Collections.Generic;
 namespace Integration
 {
     /// <summary>
+    /// Result of a call: Ok when it succeeded, Error when it did not
+    /// </summary>
+    public enum IntegrationReturnCode { Ok, Error }
+
+    /// <summary>
     /// Holds Key/Value data
     /// </summary>
     [DataContract]
