@@ -1,0 +1,1 @@
+"""Stand-in services, one module a service; servers.py loads every module here."""
