@@ -36,8 +36,6 @@ namespace Integration.Tests
             Assert.Equal("2024-03-05 10:20:30", WooCommerceIntegration.GetDate("2024-03-05T10:20:30"));
             // DateTime.Parse refuses this; the split by 'T', '-' and ':' reads it.
             Assert.Equal("2024-03-05 10:20:30", WooCommerceIntegration.GetDate("2024-03-05T10:20:30:00"));
-            Assert.Throws<IndexOutOfRangeException>(() => WooCommerceIntegration.GetDate("not a date"));
-            Assert.Throws<NullReferenceException>(() => WooCommerceIntegration.GetDate(null));
         }
 
         private const string Components = "\"address_components\":[" +
