@@ -21,6 +21,7 @@ namespace Integration.Tests
         {
             string file = Path.Combine(Path.GetTempPath(), "INV-1042.pdf");
             File.WriteAllText(file, "%PDF-1.4 invoice INV-1042");
+            WA.PurchasePlan(new WA.WebPurchasePlanInfo { customerUsername = "shreeganesh_traders", plan = "MONTHLY" });
             IntegrationRetObject ret = WA.SendWhatsAppMessage(new WA.RequestInfo
             {
                 url = "https://app.messageautosender.com/api/v1/message/create",
