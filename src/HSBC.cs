@@ -459,7 +459,7 @@ namespace Integration
                     }
                 }
 
-                return System.Text.Encoding.UTF8.GetString(decodedOutput);
+                return System.Text.Encoding.UTF8.GetString(decodedOutput).TrimEnd('\0');
             }
             catch (Exception ex)
             {

@@ -73,6 +73,7 @@ namespace Integration.Tests
             Assert.StartsWith("HSBCIN", (string)result.referenceId);
             string report = result.response;
             Assert.Contains("<GrpSts>ACCP</GrpSts>", report);
+            Assert.EndsWith("</Document>", report.TrimEnd(), StringComparison.Ordinal);
             Assert.All(info.vendors, v => Assert.Contains("<OrgnlEndToEndId>" + v.payment_ref_no + "</OrgnlEndToEndId><TxSts>ACCP", report));
         }
 
