@@ -136,7 +136,7 @@ namespace Integration
                 return null;
             try
             {
-                return JsonConvert.DeserializeObject<dynamic>(json);
+                return JsonConvert.DeserializeObject<dynamic>(json, new JsonSerializerSettings { DateParseHandling = DateParseHandling.None });
             }
             catch (JsonException)
             {
@@ -153,7 +153,7 @@ namespace Integration
                 return null;
             try
             {
-                return JsonConvert.DeserializeObject(json, type);
+                return JsonConvert.DeserializeObject(json, type, new JsonSerializerSettings { DateParseHandling = DateParseHandling.None });
             }
             catch (JsonException)
             {

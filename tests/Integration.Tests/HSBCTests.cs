@@ -132,6 +132,8 @@ namespace Integration.Tests
             Assert.Contains("STM240502B -18250.5", refs);
             Assert.Contains("CT1 -4321.5", refs);
             Assert.DoesNotContain(refs, r => r.StartsWith("STM240503C") || r.StartsWith("STM240502D"));
+            // The booking time is the bank's own text, not a date rewritten month-first.
+            Assert.Contains(((System.Collections.Generic.IEnumerable<dynamic>)rows), r => (string)r.transactionReference == "STM240501A" && (string)r.bookingDateTime == "2024-05-02T10:15:00");
         }
 
         [Theory]
