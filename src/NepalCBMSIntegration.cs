@@ -119,17 +119,15 @@ namespace Integration
                 // This sets TLS 1.2 process-wide on every call, which also affects other requests
                 // made in this process.
                 ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
-                // The body is encoded as ASCII, so any non-ASCII character, such as a buyer name
-                // in Devanagari, is sent as '?'. ContentLength is set from the character count,
-                // which only equals the byte count because ASCII uses one byte per character.
-                byte[] byteArray = Encoding.ASCII.GetBytes(dataString);
+                // The body is encoded as UTF-8, so a buyer name in Devanagari is sent as written.
+                byte[] byteArray = Encoding.UTF8.GetBytes(dataString);
                 WebRequest request = WebRequest.Create(url);
                 // The timeout is in milliseconds, so 12,000,000 ms is about 3.3 hours.
                 request.Timeout = 12000000;
                 request.ContentType = "application/json";
                 request.Method = "POST";
                 // An empty body skips opening the request stream entirely.
-                if (dataString.Length > 0) { request.ContentLength = dataString.Length; dataStream = request.GetRequestStream(); dataStream.Write(byteArray, 0, byteArray.Length); dataStream.Close(); }
+                if (dataString.Length > 0) { request.ContentLength = byteArray.Length; dataStream = request.GetRequestStream(); dataStream.Write(byteArray, 0, byteArray.Length); dataStream.Close(); }
                 ABLogger.LogInfo(MethodInfo.GetCurrentMethod(), "Class: " + url + ", Datastring: " + MaskSecrets(dataString), "CBMS_");
                 response = request.GetResponse();
                 if (response != null)

@@ -6,10 +6,12 @@ api/bill and api/billreturn take a bill or a credit note as JSON and answer with
 101 the seller already posted that invoice (or credit note) number in that fiscal year;
 102 a credit note whose ref_invoice_number is not a bill the seller posted;
 103 a body that is not a JSON object; 104 a required field missing or malformed; 200 stored.
+The body is read as UTF-8; each stored bill is written to $STUBS_DIR/cbms_bills.json.
 """
+import json
 import re
 
-from standins.common import load, reply
+from standins.common import artefact, load, reply
 
 SEED = load('nepalcbms')
 USERS = {u['username']: u for u in SEED['users']}
@@ -46,6 +48,7 @@ def handle(request):
         if key in BILLS:
             return reply(200, '101')
         BILLS[key] = doc
+        artefact('cbms_bills.json', json.dumps(list(BILLS.values()), indent=1))
         return reply(200, '200')
     if invalid(doc, ('buyer_name', 'ref_invoice_number', 'credit_note_number', 'credit_note_date',
                      'reason_for_return', 'datetimeClient')):

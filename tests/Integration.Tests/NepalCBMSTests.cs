@@ -1,4 +1,7 @@
+using System;
+using System.IO;
 using Integration;
+using Newtonsoft.Json.Linq;
 using Xunit;
 
 namespace Integration.Tests
@@ -28,12 +31,17 @@ namespace Integration.Tests
         [Fact]
         public void PostBill_AcceptsAnInvoiceOnceAndRefusesItAgain()
         {
-            IntegrationRetObject first = NepalCBMSIntegration.PostBill(Bill("SI-2080-0412"));
+            NepalCBMSIntegration.BillInput bill = Bill("SI-2080-0412");
+            bill.buyer_name = "हिमाल ट्रेडर्स";
+            IntegrationRetObject first = NepalCBMSIntegration.PostBill(bill);
             IntegrationRetObject again = NepalCBMSIntegration.PostBill(Bill("SI-2080-0412"));
 
             Assert.Equal(IntegrationReturnCode.Ok, first.ReturnCode);
             Assert.Equal(IntegrationReturnCode.Error, again.ReturnCode);
             Assert.Equal("bill already exists", again.Message);
+            // The Devanagari buyer name reaches CBMS as sent.
+            JArray stored = JArray.Parse(File.ReadAllText(Path.Combine(Environment.GetEnvironmentVariable("STUBS_DIR"), "cbms_bills.json")));
+            Assert.Contains(stored, b => (string)b["invoice_number"] == "SI-2080-0412" && (string)b["buyer_name"] == bill.buyer_name);
         }
 
         [Fact]
