@@ -538,7 +538,7 @@ namespace Integration
                 if (POST)
                 {
                     // ContentLength must be set before the request stream is opened.
-                    request.ContentLength = dataString.Length;
+                    request.ContentLength = System.Text.Encoding.UTF8.GetByteCount(dataString);
                     using (StreamWriter streamWriter = new StreamWriter(request.GetRequestStream()))
                     {
                         streamWriter.Write(dataString);

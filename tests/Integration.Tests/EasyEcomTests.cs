@@ -108,9 +108,10 @@ namespace Integration.Tests
         [Fact]
         public void BulkInventoryUpdate_UnknownSku_IsRefused()
         {
+            // A non-ASCII SKU takes more bytes than characters; the body must still reach the service.
             var updates = new List<EasyEcomIntegration.InventoryUpdateInfo>
             {
-                new EasyEcomIntegration.InventoryUpdateInfo { sku = "NO-SUCH-SKU", quantity = 3 }
+                new EasyEcomIntegration.InventoryUpdateInfo { sku = "NO-SUCH-SKU-é", quantity = 3 }
             };
 
             var ret = EasyEcomIntegration.BulkInventoryUpdate(Setup(), updates);
