@@ -216,7 +216,7 @@ namespace Integration
                             {
                                 error_message2 += "Location Phone length should between 6 to 12 only " + Environment.NewLine;
                             }
-                            else
+                            else if (string.IsNullOrWhiteSpace(retVal.SellerDtls.Ph))
                             {
                                 retVal.SellerDtls.Ph = null;
                             }
@@ -224,7 +224,7 @@ namespace Integration
                             {
                                 error_message2 += "Location Email length should between 6 to 100 only " + Environment.NewLine;
                             }
-                            else
+                            else if (string.IsNullOrWhiteSpace(retVal.SellerDtls.Em))
                             {
                                 retVal.SellerDtls.Em = null;
                             }
@@ -263,7 +263,7 @@ namespace Integration
                             {
                                 error_message2 += "Party Phone length should between 6 to 12 only " + Environment.NewLine;
                             }
-                            else
+                            else if (string.IsNullOrWhiteSpace(retVal.BuyerDtls.Ph))
                             {
                                 retVal.BuyerDtls.Ph = null;
                             }
@@ -272,7 +272,7 @@ namespace Integration
                             {
                                 error_message2 += "Party Email length should between 6 to 100 only " + Environment.NewLine;
                             }
-                            else
+                            else if (string.IsNullOrWhiteSpace(retVal.BuyerDtls.Em))
                             {
                                 retVal.BuyerDtls.Em = null;
                             }

@@ -190,6 +190,10 @@ namespace Integration.Tests
             input.detail[0].batch_no = "B7";
             input.detail[0].batch_expiry_date = new DateTime(2025, 6, 30);
             input.discount_after_tax = -5;
+            input.location_phone = "9812345678";
+            input.location_email = "accounts@north.example";
+            input.party_phone = "01126431234";
+            input.party_email = "buy@delhistores.example";
             DataTable dt = ResultTable();
 
             EInv.UploadMain up = Build(input, dt);
@@ -200,6 +204,7 @@ namespace Integration.Tests
             EInv.UploadSellerDetail s = up.SellerDtls;
             Assert.Equal(new[] { "06AAAAA1111A1Z1", "North Traders", "Plot 4  Sector 18", null, "Haryana", "06" }, new[] { s.Gstin, s.LglNm, s.Addr1, s.Addr2, s.Loc, s.Stcd });
             Assert.Equal(122015, s.Pin);
+            Assert.Equal(new[] { "9812345678", "accounts@north.example", "01126431234", "buy@delhistores.example" }, new[] { s.Ph, s.Em, up.BuyerDtls.Ph, up.BuyerDtls.Em });
             EInv.UploadBuyerDetail b = up.BuyerDtls;
             Assert.Equal(new[] { "07BBBBB2222B1Z2", "Delhi Stores", "07", "12 Ring Road", null, "Delhi", "07" }, new[] { b.Gstin, b.LglNm, b.Pos, b.Addr1, b.Addr2, b.Loc, b.Stcd });
             Assert.Equal(110024, b.Pin);
