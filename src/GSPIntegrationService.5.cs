@@ -667,11 +667,11 @@ namespace Integration
                                     // gets its tax worked out here from the taxable value.
                                     // Example: taxable 1000 at rate 18 gives IGST 180 between
                                     // states, or CGST 90 plus SGST 90 within one state. The
-                                    // compare uses place_of_supply_state_code as given, so a zero
-                                    // code counts as a different state and yields IGST.
+                                    // compare uses the buyer's place of supply as sent, so a zero
+                                    // code counts as the party's state.
                                     if (dataInput.rcm_applicable == true && itemDetail.IgstAmt == 0 && itemDetail.SgstAmt == 0 && itemDetail.CgstAmt == 0 && detail.tax_rate != 0)
                                     {
-                                        if (dataInput.place_of_supply_state_code != dataInput.location_state_code)
+                                        if (IntegrationConvert.ToInt32(retVal.BuyerDtls.Pos) != dataInput.location_state_code)
                                         {
                                             itemDetail.IgstAmt = Math.Round(((detail.taxable * detail.tax_rate) / 100), 2);
                                         }

@@ -262,13 +262,16 @@ namespace Integration.Tests
         }
 
         [Theory]
-        [InlineData(7, 180, 0)]
-        [InlineData(6, 0, 90)]
-        public void GetEInvoice_ReverseCharge_WorksOutTheTax(int placeOfSupply, double igst, double cgstAndSgst)
+        [InlineData(7, 7, 180, 0)]
+        [InlineData(6, 7, 0, 90)]
+        // A zero place of supply is the party's state.
+        [InlineData(0, 6, 0, 90)]
+        public void GetEInvoice_ReverseCharge_WorksOutTheTax(int placeOfSupply, int partyState, double igst, double cgstAndSgst)
         {
             EInv.EInvoiceDataInput input = Invoice("RC1");
             input.rcm_applicable = true;
             input.place_of_supply_state_code = placeOfSupply;
+            input.party_state_code = partyState;
             input.detail[0] = EInvLine(4, 1000, 0);
             input.bill_amount = 1000;
 
