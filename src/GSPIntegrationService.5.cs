@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
+using System.Globalization;
 using Newtonsoft.Json;
 using RestSharp;
 using Newtonsoft.Json.Linq;
@@ -149,7 +150,7 @@ namespace Integration
                             }
                             else
                             {
-                                retVal.DocDtls.Dt = dataInput.vdate.ToString("dd/MM/yyyy");
+                                retVal.DocDtls.Dt = dataInput.vdate.ToString("dd/MM/yyyy", CultureInfo.InvariantCulture);
                             }
                             retVal.SellerDtls.LglNm = dataInput.location_name;
                             retVal.SellerDtls.TrdNm = dataInput.location_name;
@@ -424,7 +425,7 @@ namespace Integration
                                     }
                                     else
                                     {
-                                        retVal.ExpDtls.ShipBDt = dataInput.export_transporter_doc_date.ToString("dd/MM/yyyy");
+                                        retVal.ExpDtls.ShipBDt = dataInput.export_transporter_doc_date.ToString("dd/MM/yyyy", CultureInfo.InvariantCulture);
                                     }
                                 }
                                 retVal.ExpDtls.Port = dataInput.port_of_discharge;
@@ -495,7 +496,7 @@ namespace Integration
                                 }
                                 else
                                 {
-                                    retVal.EwbDtls.TransDocDt = dataInput.transporter_doc_date.ToString("dd/MM/yyyy");
+                                    retVal.EwbDtls.TransDocDt = dataInput.transporter_doc_date.ToString("dd/MM/yyyy", CultureInfo.InvariantCulture);
                                 }
 
                                 if (string.IsNullOrWhiteSpace(retVal.EwbDtls.VehNo))
@@ -518,7 +519,7 @@ namespace Integration
                                 }
                                 else
                                 {
-                                    retVal.EwbDtls.TransDocDt = dataInput.transporter_doc_date.ToString("dd/MM/yyyy");
+                                    retVal.EwbDtls.TransDocDt = dataInput.transporter_doc_date.ToString("dd/MM/yyyy", CultureInfo.InvariantCulture);
                                 }
 
                                 if (dataInput.trans_mode == EWay.TransMode.Air)
@@ -767,8 +768,8 @@ namespace Integration
                                         }
                                         else
                                         {
-                                            itemDetail.BchDtls.ExpDt = detail.batch_expiry_date.ToString("dd/MM/yyyy");
-                                            itemDetail.BchDtls.WrDt = detail.batch_expiry_date.ToString("dd/MM/yyyy");
+                                            itemDetail.BchDtls.ExpDt = detail.batch_expiry_date.ToString("dd/MM/yyyy", CultureInfo.InvariantCulture);
+                                            itemDetail.BchDtls.WrDt = detail.batch_expiry_date.ToString("dd/MM/yyyy", CultureInfo.InvariantCulture);
                                         }
                                     }
                                     // Attribute details are never sent.

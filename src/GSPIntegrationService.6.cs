@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
+using System.Globalization;
 using System.IO;
 using System.Reflection;
 using System.Runtime.Serialization;
@@ -315,7 +316,7 @@ namespace Integration
 							bill.docType = dr.docType.ToString();
 
 							bill.docNo = dr.vno;
-							bill.docDate = dr.vdate.ToString("dd/MM/yyyy");
+							bill.docDate = dr.vdate.ToString("dd/MM/yyyy", CultureInfo.InvariantCulture);
 							//-----------------------
 
 							//--------------
@@ -370,7 +371,7 @@ namespace Integration
 							bill.transDocNo = dr.transporter_doc_no;
 							// An unset transporter date is sent as an empty string, not a
 							// formatted minimum date.
-							if (dr.transporter_doc_date != IntegrationConvert.DBMinimumDate) bill.transDocDate = dr.transporter_doc_date.ToString("dd/MM/yyyy");
+							if (dr.transporter_doc_date != IntegrationConvert.DBMinimumDate) bill.transDocDate = dr.transporter_doc_date.ToString("dd/MM/yyyy", CultureInfo.InvariantCulture);
 							else bill.transDocDate = "";
 							// A null vehicle_no throws here. The outer catch then returns null for
 							// the whole batch, with the message in error_message.

@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
+using System.Globalization;
 using System.Linq;
 using Integration;
 using Newtonsoft.Json.Linq;
@@ -27,6 +28,21 @@ namespace Integration.Tests
         private static string[] Rows(DataTable dt)
         {
             return dt.Rows.Cast<DataRow>().Select(r => r["bill_no"] + "|" + r["eway_bill_no"] + "|" + r["response"]).ToArray();
+        }
+
+        // Runs the call under a culture whose date separator is a dot, as the ERP's machine may be.
+        private static T UnderGermanCulture<T>(Func<T> call)
+        {
+            CultureInfo culture = CultureInfo.CurrentCulture;
+            CultureInfo.CurrentCulture = new CultureInfo("de-DE");
+            try
+            {
+                return call();
+            }
+            finally
+            {
+                CultureInfo.CurrentCulture = culture;
+            }
         }
 
         #region E-way bill
@@ -59,7 +75,8 @@ namespace Integration.Tests
         {
             DataTable dt = ResultTable();
 
-            EWay.BillUploadMain main = EWay.GetEWayBills(new List<EWay.EWayDataInput> { Sale("S-101") }, dt, ProjectMode.Calveria, out string error);
+            string error = null;
+            EWay.BillUploadMain main = UnderGermanCulture(() => EWay.GetEWayBills(new List<EWay.EWayDataInput> { Sale("S-101") }, dt, ProjectMode.Calveria, out error));
 
             Assert.Equal("", error);
             Assert.Empty(dt.Rows);
@@ -196,7 +213,7 @@ namespace Integration.Tests
             input.party_email = "buy@delhistores.example";
             DataTable dt = ResultTable();
 
-            EInv.UploadMain up = Build(input, dt);
+            EInv.UploadMain up = UnderGermanCulture(() => Build(input, dt));
 
             Assert.Empty(dt.Rows);
             Assert.Equal(new[] { "1.0", "VINV-1", "GST", "B2B", "N", null, "N", "INV", "INV-1", "05/03/2024" },
