@@ -121,14 +121,14 @@ namespace Integration
 
 								string mail_filename = string.Empty;
 								// A failure to save the PDF does not fail the bill. Its bytes are
-								// then left out of ListDocumentFile.
+								// then left out of ListDocumentFile, and the bill has no PDF path.
 								try
 								{
 									mail_filename = IntegrationConvert.GetServiceExecutionDirectory(AbFilePath.Temp, false) + "\\" + res1.ewayBillNo + ".pdf";
 									File.WriteAllBytes(mail_filename, pdfBytes);
 									mailPdfPath.Add(pdfBytes);
 								}
-								catch (Exception) { }
+								catch (Exception) { mail_filename = string.Empty; }
 
 								exRes.eway_mail_message = "Dear  " + Environment.NewLine + " Enclosed with kindly find Eway Bill Generated for " + Environment.NewLine + "Invoice No : " + bl.docNo + Environment.NewLine + "Party : " + bl.toTrdName + Environment.NewLine + "EWay Bill No : " + res1.ewayBillNo + Environment.NewLine + Environment.NewLine + "Regards" + Environment.NewLine + "Team CalveRia";
 								exRes.eway_mail_pdfPath = mail_filename;
