@@ -90,12 +90,12 @@ namespace Integration {
                 WebRequest request = WebRequest.Create(url);
                 request.Method = "POST";
                 request.Timeout = 12000000;
-                byte[] data = Encoding.ASCII.GetBytes(dataString);
+                byte[] data = Encoding.UTF8.GetBytes(dataString);
                 if (dataString.Length > 0) {
-                    request.ContentLength = dataString.Length;
-                    Stream requestStream = request.GetRequestStream();
-                    requestStream.Write(data, 0, data.Length);
-                    requestStream.Close();
+                    request.ContentLength = data.Length;
+                    using (Stream requestStream = request.GetRequestStream()) {
+                        requestStream.Write(data, 0, data.Length);
+                    }
                 }
                 using (WebResponse response = request.GetResponse()) {
                     using (Stream responseStream = response.GetResponseStream()) {
