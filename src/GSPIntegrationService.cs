@@ -337,7 +337,8 @@ namespace Integration
                         break;
 
                     case urlType.GSTR3BFile:
-                        getUrl = taxpro + "/dec/taxpayerapi/v0.3/returns/gstr3b" + "?gstin=" + GSTN + "&ret_period=" + ret_period;
+                        if (GSTNusername == "") return "Error: GSTN User Name is blank";
+                        getUrl = taxpro + "/taxpayerapi/dec/v0.3/returns/gstr3b" + "?action=RETFILE&aspid=" + aspid + "&password=" + password + "&gstin=" + GSTN + "&username=" + GSTNusername + "&authtoken=" + authkey + "&ret_period=" + ret_period;
                         break;
 
                 }
