@@ -23,7 +23,7 @@ namespace Integration
                 case Integration.GoogleIntegration.url_type.GetLocation:
                     return "https://maps.google.com/maps/api/geocode/json?latlng=<Latitude>,<Longitude>&sensor=false&key=<APIKey>";
                 case Integration.GoogleIntegration.url_type.GetCoordinates:
-                    return "https://maps.googleapis.com/maps/api/geocode/json?address=<PINCODE>&key=YOUR_GOOGLE_API_KEY";
+                    return "https://maps.googleapis.com/maps/api/geocode/json?address=<PINCODE>&key=<APIKey>";
                 default:
                     return "";
             }
@@ -52,6 +52,7 @@ namespace Integration
             }
             else if (urltype == url_type.GetCoordinates)
             {
+                url = url.Replace("<APIKey>", api_key);
                 url = url.Replace("<PINCODE>", pin_code);
             }
 
@@ -91,13 +92,14 @@ namespace Integration
         /// Get the X,Y coordinats from the PIN code
         /// </summary>
         /// <param name="pin_code"></param>
+        /// <param name="google_api_key"></param>
         /// <returns></returns>
-        public static IntegrationRetObject GetCoodinates(string pin_code)
+        public static IntegrationRetObject GetCoodinates(string pin_code, string google_api_key = "")
         {
             if (string.IsNullOrWhiteSpace(pin_code))
                 return new IntegrationRetObject(IntegrationReturnCode.Error, "pin_code missing");
 
-            string result = postData(url_type.GetCoordinates, "", "", "", pin_code);
+            string result = postData(url_type.GetCoordinates, google_api_key, "", "", pin_code);
 
             dynamic obj;
             obj = IntegrationConvert.JsonToDynamicObject(result);

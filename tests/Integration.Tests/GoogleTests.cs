@@ -8,7 +8,7 @@ namespace Integration.Tests
         [Fact]
         public void GetCoodinates_GivesLatitudeAndLongitudeOfThePin()
         {
-            IntegrationRetObject ret = GoogleIntegration.GetCoodinates("560001");
+            IntegrationRetObject ret = GoogleIntegration.GetCoodinates("560001", "erp-maps-key-7f3c21");
 
             Assert.Equal(IntegrationReturnCode.Ok, ret.ReturnCode);
             Assert.Equal("12.9716", ret.JsonDataTable);
@@ -18,7 +18,7 @@ namespace Integration.Tests
         [Fact]
         public void GetCoodinates_UnknownOrBlankPinIsAnError()
         {
-            IntegrationRetObject unknown = GoogleIntegration.GetCoodinates("999999");
+            IntegrationRetObject unknown = GoogleIntegration.GetCoodinates("999999", "erp-maps-key-7f3c21");
             IntegrationRetObject blank = GoogleIntegration.GetCoodinates(" ");
 
             Assert.Equal(IntegrationReturnCode.Error, unknown.ReturnCode);
