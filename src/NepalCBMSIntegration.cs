@@ -142,6 +142,7 @@ namespace Integration
             {
                 // Only WebException is caught here; any other exception propagates to the caller
                 // after the finally block runs.
+                if (ex.Response != null) ex.Response.Close();
                 ABLogger.LogException(MethodInfo.GetCurrentMethod(), (WebException)ex, ex.Message + " postData: url " + url + ", dataString: " + MaskSecrets(dataString), "");
             }
             finally
@@ -287,7 +288,7 @@ namespace Integration
             if (string.IsNullOrWhiteSpace(str)) return new IntegrationRetObject(IntegrationReturnCode.Error, "Blank response");
             ABLogger.LogInfo(MethodInfo.GetCurrentMethod(), "Response: " + str, "CBMS_");
             // The response body is parsed as a number and each known code maps to an error
-            // message. Only 200 is an explicit success.
+            // message. Only 200 is a success.
             switch (IntegrationConvert.ToInt64(str))
             {
                 case 100:
@@ -303,9 +304,9 @@ namespace Integration
                 case 200:
                     return new IntegrationRetObject(IntegrationReturnCode.Ok, "");
             }
-            // Any code not listed, including whatever ToInt64 returns for non-numeric text, falls
-            // through and is reported as Ok.
-            return new IntegrationRetObject(IntegrationReturnCode.Ok, "");
+            // Any code not listed, including non-numeric text, is an error that carries the
+            // response.
+            return new IntegrationRetObject(IntegrationReturnCode.Error, "Unexpected response: " + str);
         }
         /// <summary>
         /// Same code mapping as PostBill, but the request is not logged here because postData
@@ -331,8 +332,8 @@ namespace Integration
                 case 200:
                     return new IntegrationRetObject(IntegrationReturnCode.Ok, "");
             }
-            // Unlisted codes are treated as success, just as in PostBill.
-            return new IntegrationRetObject(IntegrationReturnCode.Ok, "");
+            // Unlisted codes are errors, just as in PostBill.
+            return new IntegrationRetObject(IntegrationReturnCode.Error, "Unexpected response: " + str);
         }
     }
 }
