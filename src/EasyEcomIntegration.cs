@@ -498,7 +498,8 @@ namespace Integration
             // The key is part of the bulk update URL, so the log shows the bare URL followed by
             // "***".
             string logUrl = urltype == url_type.BulkInventoryUpdate ? GetURL(urltype) + "***" : url2;
-            // The token request body holds the password, so it is masked in the logs.
+            // The token request body holds the password and its response the token, so both are
+            // masked in the logs.
             string logData = urltype == url_type.AccessToken ? "***" : dataString;
 
             // creating request
@@ -559,11 +560,12 @@ namespace Integration
                     }
                 }
 
-                ABLogger.LogInfo(MethodBase.GetCurrentMethod(), "EasyEcom Post Data: url2 " + logUrl + ", dataString: " + logData + " Response: " + returnString, "EasyEcom");
+                ABLogger.LogInfo(MethodBase.GetCurrentMethod(), "EasyEcom Post Data: url2 " + logUrl + ", dataString: " + logData + " Response: " + (urltype == url_type.AccessToken ? "***" : returnString), "EasyEcom");
                 return returnString;
             }
             catch (WebException ex)
             {
+                if (ex.Response != null) ex.Response.Close();
                 ABLogger.LogException(MethodBase.GetCurrentMethod(), null, "EasyEcom Post Data: url " + logUrl + ", dataString: " + logData + " Exception: " + ex.Message, "EasyEcom");
                 // Only WebException is caught. Any other exception reaches the caller of the
                 // public method.

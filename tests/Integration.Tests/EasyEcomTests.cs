@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Text;
 using Integration;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -31,11 +32,18 @@ namespace Integration.Tests
         [Fact]
         public void GetOrder_JoinsPagesThroughNextUrl_OnlyListedMarketplaces()
         {
+            string log = Path.Combine(IntegrationConvert.GetServiceExecutionDirectory(AbFilePath.Log), "EasyEcom" + DateTime.Now.ToString("yyyyMMdd") + ".log");
+            int logged = File.Exists(log) ? File.ReadAllBytes(log).Length : 0;
+
             var pages = Pages(EasyEcomIntegration.GetOrder(Setup(), "01/03/2024", "31/03/2024", false, false));
 
             Assert.Equal(3, pages.Count);
             // Statuses 7 and 10 of the listed marketplaces; 1008 at 23:30 on the last day.
             Assert.Equal(new[] { 1001, 1002, 1003, 1006, 1008 }, Ids(pages, "orders", "order_id"));
+            // The token request is logged, but not the token the service handed out.
+            string written = Encoding.UTF8.GetString(File.ReadAllBytes(log).Skip(logged).ToArray());
+            Assert.Contains("access/token", written);
+            Assert.DoesNotContain("jwt_token", written);
         }
 
         [Fact]
