@@ -157,8 +157,10 @@ namespace Integration
             catch (Exception ex)
             { }
 
-            // Ok is returned even when parsing yields an empty string, for example when status is
-            // not OK or results is empty.
+            // Parsing yields an empty string when status is not OK or results is empty, for
+            // example for a key the service refuses.
+            if (string.IsNullOrWhiteSpace(output))
+                return new IntegrationRetObject(IntegrationReturnCode.Error, "Google API Get Location : " + result);
             IntegrationRetObject resIntegrationRetObject = new IntegrationRetObject(IntegrationReturnCode.Ok, "");
             resIntegrationRetObject.JsonDataTable = IntegrationConvert.ToString(output);
             return resIntegrationRetObject;

@@ -32,11 +32,14 @@ namespace Integration.Tests
         {
             IntegrationRetObject ret = GoogleIntegration.GetLocation("erp-maps-key-7f3c21", "77.6010", "12.9750");
             IntegrationRetObject blank = GoogleIntegration.GetLocation("", "77.6010", "12.9750");
+            IntegrationRetObject refused = GoogleIntegration.GetLocation("no-such-key", "77.6010", "12.9750");
 
             Assert.Equal(IntegrationReturnCode.Ok, ret.ReturnCode);
             Assert.Equal("Mahatma Gandhi Road, Bengaluru, Karnataka 560001, India Bengaluru Karnataka", ret.JsonDataTable);
             Assert.Equal(IntegrationReturnCode.Error, blank.ReturnCode);
             Assert.Equal("google_api_key missing", blank.Message);
+            Assert.Equal(IntegrationReturnCode.Error, refused.ReturnCode);
+            Assert.Contains("REQUEST_DENIED", refused.Message);
         }
     }
 }
