@@ -492,17 +492,6 @@ namespace Integration
             string xml = "";
             try
             {
-                int invoiceCount = 0;
-                double invoiceAmt = 0;
-                if (info.vendors[0].invoices != null)
-                {
-                    invoiceCount = info.vendors[0].invoices.Count;
-                    foreach (RTGSInvoice invoice in info.vendors[0].invoices)
-                    {
-                        invoiceAmt += invoice.invoice_amount;
-                    }
-                }
-
                 xml += "<?xml version=\"1.0\" encoding=\"utf-8\"?>";
                 xml += "<Document  xmlns=\"urn:iso:std:iso:20022:tech:xsd:pain.001.001.03\" xmlns:xsi=\"http://www.w3.org/2001/XMLSchema-instance\">";
                 xml += "<CstmrCdtTrfInitn>";
@@ -512,8 +501,8 @@ namespace Integration
                 xml += "<Authstn>";
                 xml += "<Cd>ILEV</Cd>";
                 xml += "</Authstn>";
-                xml += "<NbOfTxs>" + invoiceCount + "</NbOfTxs>";
-                xml += "<CtrlSum>" + invoiceAmt + "</CtrlSum>";
+                xml += "<NbOfTxs>1</NbOfTxs>";
+                xml += "<CtrlSum>" + info.vendors[0].transaction_amount + "</CtrlSum>";
                 xml += "<InitgPty>";
                 xml += "<Id>";
                 xml += "<OrgId>";
@@ -613,17 +602,6 @@ namespace Integration
             string xml = "";
             try
             {
-                int invoiceCount = 0;
-                double invoiceAmt = 0;
-                if (info.vendors[0].invoices != null)
-                {
-                    invoiceCount = info.vendors[0].invoices.Count;
-                    foreach (RTGSInvoice invoice in info.vendors[0].invoices)
-                    {
-                        invoiceAmt += invoice.invoice_amount;
-                    }
-                }
-
                 xml += "<?xml version=\"1.0\" encoding=\"utf-8\"?>";
                 xml += "<Document  xmlns=\"urn:iso:std:iso:20022:tech:xsd:pain.001.001.03\" xmlns:xsi=\"http://www.w3.org/2001/XMLSchema-instance\">";
                 xml += "<CstmrCdtTrfInitn>";
@@ -633,8 +611,8 @@ namespace Integration
                 xml += "<Authstn>";
                 xml += "<Cd>ILEV</Cd>";
                 xml += "</Authstn>";
-                xml += "<NbOfTxs>" + invoiceCount + "</NbOfTxs>";
-                xml += "<CtrlSum>" + invoiceAmt + "</CtrlSum>";
+                xml += "<NbOfTxs>1</NbOfTxs>";
+                xml += "<CtrlSum>" + info.vendors[0].transaction_amount + "</CtrlSum>";
                 xml += "<InitgPty>";
                 xml += "<Id>";
                 xml += "<OrgId>";
@@ -774,15 +752,12 @@ namespace Integration
             string xml = "";
             try
             {
-                int invoiceCount = 0;
-                double invoiceAmt = 0;
+                int transferCount = 0;
+                double transferAmt = 0;
                 foreach (RTGSPaymentInputVendorInfo vendor in info.vendors)
                 {
-                    foreach (RTGSInvoice invoice in vendor.invoices)
-                    {
-                        invoiceAmt += invoice.invoice_amount;
-                        invoiceCount++;
-                    }
+                    transferAmt += vendor.transaction_amount;
+                    transferCount++;
                 }
 
                 xml += "<?xml version=\"1.0\" encoding=\"utf-8\"?>";
@@ -794,8 +769,8 @@ namespace Integration
                 xml += "<Authstn>";
                 xml += "<Cd>ILEV</Cd>";
                 xml += "</Authstn>";
-                xml += "<NbOfTxs>" + invoiceCount + "</NbOfTxs>";
-                xml += "<CtrlSum>" + invoiceAmt + "</CtrlSum>";
+                xml += "<NbOfTxs>" + transferCount + "</NbOfTxs>";
+                xml += "<CtrlSum>" + transferAmt + "</CtrlSum>";
                 xml += "<InitgPty>";
                 xml += "<Id>";
                 xml += "<OrgId>";

@@ -74,7 +74,7 @@ namespace Integration.Tests
             Assert.Contains("<Nm>R &amp; D &lt;Traders&gt;</Nm>", xml);
             XmlDocument doc = Load(xml);
             Assert.Equal("2024-03-05T10:20:30", Text(doc, "CreDtTm"));
-            Assert.Equal("2", Text(doc, "NbOfTxs"));
+            Assert.Equal("1", Text(doc, "NbOfTxs"));
             Assert.Equal("1500.5", Text(doc, "CtrlSum"));
             Assert.Equal("2024-03-06", Text(doc, "ReqdExctnDt"));
             Assert.Equal("Acme & Sons <India>", Text(doc, "Nm"));
@@ -111,7 +111,7 @@ namespace Integration.Tests
 
             XmlDocument doc = Load(HSBC.PrepareTransactionForeignCurrencyXML(Payment(vendor), new HSBC.Setup()));
 
-            Assert.Equal("2", Text(doc, "NbOfTxs"));
+            Assert.Equal("1", Text(doc, "NbOfTxs"));
             Assert.Equal("1500.5", Text(doc, "CtrlSum"));
             Assert.Equal("USD", ((XmlElement)doc.GetElementsByTagName("InstdAmt")[0]).GetAttribute("Ccy"));
             Assert.Equal("HDFC0000123", Text(doc, "BIC", 1));
@@ -122,14 +122,28 @@ namespace Integration.Tests
         }
 
         [Fact]
-        public void PrepareTransactionXMLMultiple_OneTransferPerVendorCountingAllInvoices()
+        public void PrepareTransactionXML_HeaderCountsTheOneTransferWithNoInvoices()
+        {
+            var vendor = Vendor("Solo");
+
+            foreach (string xml in new[] { HSBC.PrepareTransactionXML(Payment(vendor), new HSBC.Setup()), HSBC.PrepareTransactionForeignCurrencyXML(Payment(vendor), new HSBC.Setup()) })
+            {
+                XmlDocument doc = Load(xml);
+                Assert.Equal("1", Text(doc, "NbOfTxs"));
+                Assert.Equal("1500.5", Text(doc, "CtrlSum"));
+            }
+        }
+
+        [Fact]
+        public void PrepareTransactionXMLMultiple_OneTransferPerVendorCountedInTheHeader()
         {
             var info = Payment(Vendor("Alpha & Co", 100, 200), Vendor("Beta", 300.75));
+            info.vendors[1].transaction_amount = 299.75;
 
             XmlDocument doc = Load(HSBC.PrepareTransactionXMLMultiple(info, new HSBC.Setup()));
 
-            Assert.Equal("3", Text(doc, "NbOfTxs"));
-            Assert.Equal("600.75", Text(doc, "CtrlSum"));
+            Assert.Equal("2", Text(doc, "NbOfTxs"));
+            Assert.Equal("1800.25", Text(doc, "CtrlSum"));
             Assert.Equal(2, doc.GetElementsByTagName("CdtTrfTxInf").Count);
             Assert.Equal(new[] { "P-Alpha & Co", "P-Beta" }, new[] { Text(doc, "EndToEndId"), Text(doc, "EndToEndId", 1) });
             Assert.Equal("Alpha & Co/2", Text(doc, "Nb", 1));
