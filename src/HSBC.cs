@@ -79,6 +79,11 @@ namespace Integration
                     urltype = url_type.InitiateTransaction;
                 }
 
+                if (string.IsNullOrEmpty(xml))
+                {
+                    return new IntegrationRetObject(IntegrationReturnCode.Error, "Unable to prepare the payment XML: check the dates and the invoices");
+                }
+
                 ABLogger.LogInfo(MethodInfo.GetCurrentMethod(), "Step 2: urltype " + urltype.ToString() + " xml: " + xml, "HSBC_");
                 IntegrationRetObject retObj = SignAndEncrypt(xml, setup);
                 if (retObj.ReturnCode != IntegrationReturnCode.Ok)
@@ -589,8 +594,9 @@ namespace Integration
                 xml += "</CstmrCdtTrfInitn>";
                 xml += "</Document>";
             }
-            catch (Exception)
+            catch (Exception e)
             {
+                ABLogger.LogException(MethodInfo.GetCurrentMethod(), e, "Payment XML not prepared", "HSBC_");
                 return "";
             }
 
@@ -739,8 +745,9 @@ namespace Integration
                 xml += "</CstmrCdtTrfInitn>";
                 xml += "</Document>";
             }
-            catch (Exception)
+            catch (Exception e)
             {
+                ABLogger.LogException(MethodInfo.GetCurrentMethod(), e, "Payment XML not prepared", "HSBC_");
                 return "";
             }
 
@@ -902,8 +909,9 @@ namespace Integration
                 xml += "</CstmrCdtTrfInitn>";
                 xml += "</Document>";
             }
-            catch (Exception)
+            catch (Exception e)
             {
+                ABLogger.LogException(MethodInfo.GetCurrentMethod(), e, "Payment XML not prepared", "HSBC_");
                 return "";
             }
 

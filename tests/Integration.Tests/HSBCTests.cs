@@ -87,6 +87,18 @@ namespace Integration.Tests
         }
 
         [Fact]
+        public void Transaction_UnreadablePaymentDateIsAnErrorNotAnEmptyPayment()
+        {
+            HSBC.RTGSPaymentInput info = Payment(Vendor("D1", 300, "HDFC0001234"));
+            info.date_of_transaction = "next Friday";
+
+            IntegrationRetObject ret = HSBC.Transaction(info, Setup());
+
+            Assert.Equal(IntegrationReturnCode.Error, ret.ReturnCode);
+            Assert.Equal("Unable to prepare the payment XML: check the dates and the invoices", ret.Message);
+        }
+
+        [Fact]
         public void Transaction_RefusedForMissingKeyFileOrWrongClient()
         {
             HSBC.Setup setup = Setup();
