@@ -445,7 +445,7 @@ namespace Integration
                 }
 
                 byte[] decoded = Convert.FromBase64String(responseBase64);
-                byte[] decodedOutput = new byte[m_BufferSize];
+                byte[] decodedOutput;
                 string extrPubKeyFile = IntegrationConvert.GetServiceExecutionDirectory(AbFilePath.Configuration, false) + "\\" + m_escapePrivateKeyFile + ".asc";
                 if (!File.Exists(extrPubKeyFile))
                 {
@@ -455,16 +455,17 @@ namespace Integration
 
                 using (ABPGPEncryptDecrypt hsbc = new ABPGPEncryptDecrypt())
                 {
-                    using (Stream outFileStream = new MemoryStream(decodedOutput))
+                    using (MemoryStream outFileStream = new MemoryStream())
                     {
                         using (Stream inputStream = new MemoryStream(decoded))
                         {
                             hsbc.Decrypt(inputStream, outFileStream, extrPubKeyFile, m_escapePvtKeyPass);
                         }
+                        decodedOutput = outFileStream.ToArray();
                     }
                 }
 
-                return System.Text.Encoding.UTF8.GetString(decodedOutput).TrimEnd('\0');
+                return System.Text.Encoding.UTF8.GetString(decodedOutput);
             }
             catch (Exception ex)
             {
@@ -1104,6 +1105,5 @@ namespace Integration
         private static string m_escapePrivateKeyFile = "Extreme_private_prod";
         private static string m_hsbcPublicKeyFile = "HSBCPublicKeyPGP";
         private static string m_escapePvtKeyPass = "<PRIVATE_KEY_PASSPHRASE>";
-        private static int m_BufferSize = 65536;
     }
 }

@@ -148,6 +148,21 @@ namespace Integration.Tests
             Assert.Contains(((System.Collections.Generic.IEnumerable<dynamic>)rows), r => (string)r.transactionReference == "STM240501A" && (string)r.bookingDateTime == "2024-05-02T10:15:00");
         }
 
+        [Fact]
+        public void GetBankStatement_ReadsAStatementLargerThan64KB()
+        {
+            HSBC.RTGSPaymentInput info = Payment(Enumerable.Range(1, 400).Select(i => Vendor("L" + i, 100 + i, "HDFC0001234")).ToArray());
+            info.date_of_transaction = "2024-05-09";
+            Assert.Equal(IntegrationReturnCode.Ok, HSBC.Transaction(info, Setup()).ReturnCode);
+
+            IntegrationRetObject ret = HSBC.GetBankStatement(Setup(), new HSBC.GetBankStatementInput { transactionDate = "2024-05-09", accountNumber = "003123456001" });
+
+            Assert.True(ret.ReturnCode == IntegrationReturnCode.Ok, ret.Message);
+            Newtonsoft.Json.Linq.JArray rows = Newtonsoft.Json.Linq.JArray.Parse(ret.JsonDataTable);
+            Assert.Equal(400, rows.Count);
+            Assert.Equal(-500.0, (double)rows[399]["transactionAmount"]);
+        }
+
         [Theory]
         [InlineData("NEFT", "NEFT FROM Acme Stores N126240506001234 INV 2024-117 2024-05-06", 54000, "003123456001")]
         [InlineData("RTGS", "912020034567890 03123456001 Global Metals Ltd 2024-05-07 UTIBR52024050700987", 615000, "003123456001")]
