@@ -202,6 +202,11 @@ namespace Integration
 
                 string error = "";
                 string strOutput = ParseHSBCOutput(response.Content, "responseBase64", out error);
+                if (!string.IsNullOrWhiteSpace(error))
+                {
+                    return new IntegrationRetObject(IntegrationReturnCode.Error, error);
+                }
+
                 ABLogger.LogInfo(MethodInfo.GetCurrentMethod(), "Step 7: response.responseBase64: " + strOutput, "HSBC_");
                 RequestResponse reqRes = new RequestResponse();
                 reqRes.referenceId = IntegrationConvert.ToString(jsonResponse.referenceId);

@@ -131,6 +131,21 @@ namespace Integration.Tests
         }
 
         [Fact]
+        public void TransactionStatus_ReportThatCannotBeDecryptedIsAnError()
+        {
+            dynamic paid = IntegrationConvert.JsonToDynamicObject(HSBC.Transaction(Payment(Vendor("S2", 800, "HDFC0001234")), Setup()).JsonDataTable);
+            HSBC.Setup setup = Setup();
+            setup.client_private_key_file_name = "Extreme_private_renamed.asc";
+            File.Copy(Path.Combine(Config, "Extreme_private_prod.asc"), Path.Combine(Config, setup.client_private_key_file_name), true);
+            File.Delete(Path.Combine(Config, "Extreme_private_prod.asc"));
+
+            IntegrationRetObject ret = HSBC.TransactionStatus(setup, new HSBC.RTGSStatusInput { reference_id = (string)paid.referenceId });
+
+            Assert.Equal(IntegrationReturnCode.Error, ret.ReturnCode);
+            Assert.Equal("File not found: " + Config + "\\Extreme_private_prod.asc", ret.Message);
+        }
+
+        [Fact]
         public void GetBankStatement_GivesTheAccountsTransactionsOfTheDay()
         {
             HSBC.Transaction(Payment(Vendor("T1", 4321.5, "HDFC0001234")), Setup());
