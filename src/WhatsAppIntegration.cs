@@ -158,7 +158,11 @@ namespace Integration
                     {
                         request.AddParameter("receiverMobileNo", _phone_num.TrimEnd(','));
                     }
-                    client.Execute(request);
+                    IRestResponse response = client.Execute(request);
+                    if (!response.IsSuccessful)
+                    {
+                        return new IntegrationRetObject(IntegrationReturnCode.Error, string.IsNullOrEmpty(response.ErrorMessage) ? response.Content : response.ErrorMessage);
+                    }
                 }
                 return new IntegrationRetObject(IntegrationReturnCode.Ok, "");
             }

@@ -39,6 +39,18 @@ namespace Integration.Tests
             Assert.Equal("|120363041234567890@g.us", sent[1]["receiverMobileNo"] + "|" + sent[1]["recipientIds"]);
             Assert.All(sent, s => Assert.Equal("200 Invoice INV-1042 INV-1042.pdf 25",
                 string.Join(" ", s["status"], s["message"], s["files"][0]["name"], s["files"][0]["size"])));
+
+            // A number the service refuses is an error, not a message reported as sent.
+            IntegrationRetObject refused = WA.SendWhatsAppMessage(new WA.RequestInfo
+            {
+                url = "https://app.messageautosender.com/api/v1/message/create",
+                user_name = "shreeganesh_traders",
+                password = "Sg@2024",
+                phone_no = "98765",
+                message = "Invoice INV-1043"
+            });
+            Assert.Equal(IntegrationReturnCode.Error, refused.ReturnCode);
+            Assert.Contains("receiverMobileNo must be numbers of 10 to 12 digits", refused.Message);
         }
 
         [Fact]
