@@ -438,6 +438,7 @@ namespace Integration
 
         public static IntegrationRetObject GetReport(string report_id, String ext = "zip")
         {
+            Stream reportStream = null;
             try
             {
                 MarketplaceWebService.MarketplaceWebServiceConfig config = new MarketplaceWebService.MarketplaceWebServiceConfig();
@@ -453,7 +454,7 @@ namespace Integration
                 // body is written into it through request.Report.
                 string strReportPath = IntegrationConvert.GetServiceExecutionDirectory(AbFilePath.AmazonReport) + "\\" + report_id + "." + ext;
                 // OpenOrCreate reuses an existing file of the same name instead of failing.
-                request.Report = File.Open(strReportPath, FileMode.OpenOrCreate, FileAccess.ReadWrite);
+                request.Report = reportStream = File.Open(strReportPath, FileMode.OpenOrCreate, FileAccess.ReadWrite);
                 MarketplaceWebService.MarketplaceWebServiceClient client = new MarketplaceWebService.MarketplaceWebServiceClient(
                                          m_DeveleoperAccessKey, m_DeveleoperSecretKey, config);
                 var response = client.GetReport(request);
@@ -471,6 +472,8 @@ namespace Integration
             catch (Exception e)
             {
                 // Any service or file error is returned as an Error result rather than thrown.
+                if (reportStream != null)
+                    reportStream.Close();
                 return new IntegrationRetObject(IntegrationReturnCode.Error, "Error in generating report: " + e.Message);
             }
         }

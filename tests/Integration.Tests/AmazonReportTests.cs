@@ -55,6 +55,8 @@ namespace Integration.Tests
             IntegrationRetObject unknown = AmazonIntegration.GetReport("50599999999");
             Assert.Equal(IntegrationReturnCode.Error, unknown.ReturnCode);
             Assert.Contains("50599999999 does not exist", unknown.Message);
+            // Asked again, the report file of the failed call is free to open.
+            Assert.Contains("50599999999 does not exist", AmazonIntegration.GetReport("50599999999").Message);
 
             string secret = AmazonIntegration.m_DeveleoperSecretKey;
             AmazonIntegration.m_DeveleoperSecretKey = "wrong secret";
