@@ -219,6 +219,10 @@ namespace Integration
             }
             catch (System.Exception Ex)
             {
+                if (Ex is WebException webEx && webEx.Response != null)
+                {
+                    webEx.Response.Close();
+                }
                 string sreturn = "Error: " + Ex.Message + ", url: " + url + ", dataString: " + dataString;
                 if (Ex.InnerException != null)
                 {
