@@ -108,6 +108,10 @@ namespace Integration
             }
             catch (WebException e)
             {
+                if (e.Response != null)
+                {
+                    e.Response.Close();
+                }
                 return "Error: " + e.Message + " Resp: " + result;
             }
         }
