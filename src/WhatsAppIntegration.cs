@@ -134,8 +134,10 @@ namespace Integration
                                     string fileName = "";
                                     if (attachment.Contains("http"))
                                     {
-                                        WebClient wc = new WebClient();
-                                        file = wc.DownloadData(attachment);
+                                        using (WebClient wc = new WebClient())
+                                        {
+                                            file = wc.DownloadData(attachment);
+                                        }
                                         var aa = attachment.Split('/');
                                         fileName = aa[aa.Length - 1];
                                     }
