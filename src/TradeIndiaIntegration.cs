@@ -103,9 +103,10 @@ namespace Integration
             }
             catch (Exception ex)
             {
-                // On failure the response is still empty, so SaveLead reports it as a blank
-                // response.
+                // The error text is returned in place of the response; SaveLead reports it as an
+                // error by the word "Exception".
                 Log("postData: ex " + ex.Message);
+                response = "Exception: " + ex.Message;
             }
             finally
             {
