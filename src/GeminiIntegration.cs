@@ -64,6 +64,10 @@ namespace Integration
             var ret_obj = new IntegrationRetObject(IntegrationReturnCode.Ok, "");  
             // Stores the model's raw text answer, which may not be valid JSON, unchanged.
             ret_obj.JsonDataTable = ExtractPartsArray(response.Content);
+            if (ret_obj.JsonDataTable == "")
+            {
+                return new IntegrationRetObject(IntegrationReturnCode.Error, "No answer text in the response: " + response.Content);
+            }
             return ret_obj;
 
 
