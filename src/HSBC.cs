@@ -765,12 +765,10 @@ namespace Integration
             string xml = "";
             try
             {
-                int transferCount = 0;
                 double transferAmt = 0;
                 foreach (RTGSPaymentInputVendorInfo vendor in info.vendors)
                 {
                     transferAmt += vendor.transaction_amount;
-                    transferCount++;
                 }
 
                 xml += "<?xml version=\"1.0\" encoding=\"utf-8\"?>";
@@ -782,7 +780,7 @@ namespace Integration
                 xml += "<Authstn>";
                 xml += "<Cd>ILEV</Cd>";
                 xml += "</Authstn>";
-                xml += "<NbOfTxs>" + transferCount + "</NbOfTxs>";
+                xml += "<NbOfTxs>" + info.vendors.Count + "</NbOfTxs>";
                 xml += "<CtrlSum>" + transferAmt + "</CtrlSum>";
                 xml += "<InitgPty>";
                 xml += "<Id>";
