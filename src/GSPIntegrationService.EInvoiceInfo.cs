@@ -83,7 +83,7 @@ namespace Integration
                         // Any exception discards all gathered results, but rows already added to
                         // the caller's dtResult stay.
                         ABLogger.LogException(MethodBase.GetCurrentMethod(), ex, ex.Message, "");
-                        return new IntegrationRetObject(IntegrationReturnCode.Error, "API: " + MethodBase.GetCurrentMethod() + Environment.NewLine + ex.Message.ToString());
+                        return new IntegrationRetObject(IntegrationReturnCode.Error, "API: " + MethodBase.GetCurrentMethod() + Environment.NewLine + ex.Message);
                     }
                 }
             }

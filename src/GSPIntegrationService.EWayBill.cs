@@ -156,7 +156,7 @@ namespace Integration
 					{
 						// Any exception aborts the remaining bills in the batch.
 						ABLogger.LogException(MethodInfo.GetCurrentMethod(), ex, ex.Message, "");
-						return new IntegrationRetObject(IntegrationReturnCode.Error, "API: " + MethodInfo.GetCurrentMethod() + Environment.NewLine + ex.Message.ToString());
+						return new IntegrationRetObject(IntegrationReturnCode.Error, "API: " + MethodInfo.GetCurrentMethod() + Environment.NewLine + ex.Message);
 					}
 				}
 
@@ -217,7 +217,7 @@ namespace Integration
 					catch (Exception ex)
 					{
 						ABLogger.LogException(MethodInfo.GetCurrentMethod(), ex, ex.Message, "");
-						return new IntegrationRetObject(IntegrationReturnCode.Error, "API: " + MethodInfo.GetCurrentMethod() + Environment.NewLine + ex.Message.ToString());
+						return new IntegrationRetObject(IntegrationReturnCode.Error, "API: " + MethodInfo.GetCurrentMethod() + Environment.NewLine + ex.Message);
 					}
 				}
 
