@@ -69,7 +69,6 @@ namespace Integration
 						// are taken to share it.
 						string userGstin = info.billLists[0].userGstin;
 
-						//------------------------ STEP: 4 -------------------------------------
 						string url = string.Empty;
 						cn = string.Empty;
 						url = getUrl(urlType.EWBGenerate, userGstin, token, "","","","", eway_user_name, eway_password);
