@@ -62,7 +62,7 @@ namespace Integration
 
 					IntegrationRetObject res = new IntegrationRetObject(IntegrationReturnCode.Error, "Error");
 					string cn = string.Empty;
-					List<byte[]> mailPdfPath = new List<byte[]>();
+					List<byte[]> mailPdfs = new List<byte[]>();
 					try
 					{
 						// Every URL is built from the first bill's GSTIN, so all bills in one call
@@ -125,7 +125,7 @@ namespace Integration
 								{
 									mail_filename = IntegrationConvert.GetServiceExecutionDirectory(AbFilePath.Temp, false) + "\\" + res1.ewayBillNo + ".pdf";
 									File.WriteAllBytes(mail_filename, pdfBytes);
-									mailPdfPath.Add(pdfBytes);
+									mailPdfs.Add(pdfBytes);
 								}
 								catch (Exception) { mail_filename = string.Empty; }
 
@@ -148,7 +148,7 @@ namespace Integration
 						return new IntegrationRetObject(IntegrationReturnCode.Ok, IntegrationConvert.DataTableToJSon(dtResult))
 						{
 							JsonDataTable = IntegrationConvert.ClassToJson(li),
-							ListDocumentFile = mailPdfPath
+							ListDocumentFile = mailPdfs
 						};
 					}
 					catch (Exception ex)
