@@ -108,11 +108,11 @@ namespace Integration
 
 								GSPIntegrationService.AddEWayResponse(dtResult, bl.docNo, res1.ewayBillNo, "Success|" + res1.ewayBillDate + "|" + res1.validUpto);
 
-								string str = GSPIntegrationService.TaxPro.getUrl(GSPIntegrationService.TaxPro.urlType.EWBGetDetail, userGstin, token, "", "", res1.ewayBillNo, "", eway_user_name, eway_password);
+								string detailUrl = GSPIntegrationService.TaxPro.getUrl(GSPIntegrationService.TaxPro.urlType.EWBGetDetail, userGstin, token, "", "", res1.ewayBillNo, "", eway_user_name, eway_password);
 								// Returning here drops the results gathered for earlier bills.
 								// Their rows remain in dtResult only.
-								if (str.StartsWith("Error")) return new IntegrationRetObject(IntegrationReturnCode.Error, str);
-								string details = GSPIntegrationService.TaxPro.postData(str, "", GSPIntegrationService.TaxPro.requestType.Get);
+								if (detailUrl.StartsWith("Error")) return new IntegrationRetObject(IntegrationReturnCode.Error, detailUrl);
+								string details = GSPIntegrationService.TaxPro.postData(detailUrl, "", GSPIntegrationService.TaxPro.requestType.Get);
 
 								// The PDF is requested by posting the fetched detail response to
 								// the print URL.
