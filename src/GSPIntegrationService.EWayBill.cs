@@ -85,19 +85,19 @@ namespace Integration
 
 							//---------------------------------------------------------------------
 							//Deserialize to object using Json.NET
-							GenerateSuccessResponse res1 = IntegrationConvert.JsonToClass(typeof(GenerateSuccessResponse), cn) as GenerateSuccessResponse;
+							GenerateSuccessResponse generated = IntegrationConvert.JsonToClass(typeof(GenerateSuccessResponse), cn) as GenerateSuccessResponse;
 							int Status = 0;
 							double rate = 0;
 							string msg = string.Empty;
 							string request_id = string.Empty;
 							EWayResponse exRes = new EWayResponse();
-							if (res1 != null && !string.IsNullOrWhiteSpace(res1.ewayBillNo))
+							if (generated != null && !string.IsNullOrWhiteSpace(generated.ewayBillNo))
 							{
 								exRes.Success = true;
 								exRes.bill_id = bl.bill_id;
-								exRes.eway_bill_no = res1.ewayBillNo;
-								exRes.AckDt = res1.ewayBillDate;
-								exRes.EwbValidTill = res1.validUpto;
+								exRes.eway_bill_no = generated.ewayBillNo;
+								exRes.AckDt = generated.ewayBillDate;
+								exRes.EwbValidTill = generated.validUpto;
 								exRes.doc_no = bl.docNo;
 								exRes.doc_date = bl.docDate;
 								exRes.rate = rate;
@@ -106,9 +106,9 @@ namespace Integration
 								exRes.status = Status;
 								rate = 2;
 
-								GSPIntegrationService.AddEWayResponse(dtResult, bl.docNo, res1.ewayBillNo, "Success|" + res1.ewayBillDate + "|" + res1.validUpto);
+								GSPIntegrationService.AddEWayResponse(dtResult, bl.docNo, generated.ewayBillNo, "Success|" + generated.ewayBillDate + "|" + generated.validUpto);
 
-								string detailUrl = GSPIntegrationService.TaxPro.getUrl(GSPIntegrationService.TaxPro.urlType.EWBGetDetail, userGstin, token, "", "", res1.ewayBillNo, "", eway_user_name, eway_password);
+								string detailUrl = GSPIntegrationService.TaxPro.getUrl(GSPIntegrationService.TaxPro.urlType.EWBGetDetail, userGstin, token, "", "", generated.ewayBillNo, "", eway_user_name, eway_password);
 								// Returning here drops the results gathered for earlier bills.
 								// Their rows remain in dtResult only.
 								if (detailUrl.StartsWith("Error")) return new IntegrationRetObject(IntegrationReturnCode.Error, detailUrl);
@@ -123,13 +123,13 @@ namespace Integration
 								// then left out of ListDocumentFile, and the bill has no PDF path.
 								try
 								{
-									mail_filename = IntegrationConvert.GetServiceExecutionDirectory(AbFilePath.Temp, false) + "\\" + res1.ewayBillNo + ".pdf";
+									mail_filename = IntegrationConvert.GetServiceExecutionDirectory(AbFilePath.Temp, false) + "\\" + generated.ewayBillNo + ".pdf";
 									File.WriteAllBytes(mail_filename, pdfBytes);
 									mailPdfs.Add(pdfBytes);
 								}
 								catch (Exception) { mail_filename = string.Empty; }
 
-								exRes.eway_mail_message = "Dear  " + Environment.NewLine + " Enclosed with kindly find Eway Bill Generated for " + Environment.NewLine + "Invoice No : " + bl.docNo + Environment.NewLine + "Party : " + bl.toTrdName + Environment.NewLine + "EWay Bill No : " + res1.ewayBillNo + Environment.NewLine + Environment.NewLine + "Regards" + Environment.NewLine + "Team CalveRia";
+								exRes.eway_mail_message = "Dear  " + Environment.NewLine + " Enclosed with kindly find Eway Bill Generated for " + Environment.NewLine + "Invoice No : " + bl.docNo + Environment.NewLine + "Party : " + bl.toTrdName + Environment.NewLine + "EWay Bill No : " + generated.ewayBillNo + Environment.NewLine + Environment.NewLine + "Regards" + Environment.NewLine + "Team CalveRia";
 								exRes.eway_mail_pdfPath = mail_filename;
 							}
 							else
