@@ -77,7 +77,7 @@ namespace Integration
 						string url_print = getUrl(urlType.EWBPrint, userGstin, token,"","","","", eway_user_name, eway_password);
 						if (url_print.StartsWith("Error")) return new IntegrationRetObject(IntegrationReturnCode.Error, url_print);
 
-						List<EWayResponse> li = new List<EWayResponse>();
+						List<EWayResponse> responseList = new List<EWayResponse>();
 						foreach (BillUpload bl in info.billLists)
 						{
 							cn = GetBillDataJson(bl);
@@ -141,13 +141,13 @@ namespace Integration
 							}
 							// Every bill gets an entry, including failed ones that never had
 							// Success set.
-							li.Add(exRes);
+							responseList.Add(exRes);
 						}
 						// Ok is returned even if every bill failed. The per-document outcome is in
 						// dtResult and JsonDataTable.
 						return new IntegrationRetObject(IntegrationReturnCode.Ok, IntegrationConvert.DataTableToJSon(dtResult))
 						{
-							JsonDataTable = IntegrationConvert.ClassToJson(li),
+							JsonDataTable = IntegrationConvert.ClassToJson(responseList),
 							ListDocumentFile = mailPdfs
 						};
 					}
@@ -169,7 +169,7 @@ namespace Integration
 						url = getUrl(urlType.EWBCancel, info.userGstin, info.token, "", "", "", "", info.eway_user_name, info.eway_password);
 						if (url.StartsWith("Error")) return new IntegrationRetObject(IntegrationReturnCode.Error, url);
 
-						List<EWayResponse> li = new List<EWayResponse>();
+						List<EWayResponse> responseList = new List<EWayResponse>();
 						foreach (CancelEWayInput.DetailInfo dr in info.detail)
 						{
 							//---------------------------------------------------
@@ -200,8 +200,8 @@ namespace Integration
 								exRes.Success = true;
 								exRes.bill_id = dr.vid;
 								exRes.AckDt = cancel.cancelDate;
-								// Unlike generation, li holds only the successful cancellations.
-								li.Add(exRes);
+								// Unlike generation, responseList holds only the successful cancellations.
+								responseList.Add(exRes);
 							}
 							else
 							{
@@ -210,7 +210,7 @@ namespace Integration
 						}
 						return new IntegrationRetObject(IntegrationReturnCode.Ok, IntegrationConvert.DataTableToJSon(dtResult))
 						{
-							JsonDataTable = IntegrationConvert.ClassToJson(li)
+							JsonDataTable = IntegrationConvert.ClassToJson(responseList)
 						};
 					}
 					catch (Exception ex)
