@@ -20,14 +20,12 @@ namespace Integration
 				private static string GetDataForCancel(CancelEWayInput.DetailInfo dr, string sek)
 				{
 					dynamic en = new JObject();
-					string cn = string.Empty;
 					en.ewbNo = dr.eway_bill_no;
 					// Every cancellation is sent with reason code 2 and the same fixed remark.
 					en.cancelRsnCode = 2;
 					en.cancelRmrk = "Cancelled the order";
 					// The JSON is compact, with no indentation.
-					cn = en.ToString(Formatting.None);
-					return cn;
+					return en.ToString(Formatting.None);
 				}
 				#endregion
 
