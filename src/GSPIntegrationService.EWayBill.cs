@@ -19,13 +19,13 @@ namespace Integration
 				#region JSON
 				private static string GetDataForCancel(CancelEWayInput.DetailInfo dr, string sek)
 				{
-					dynamic en = new JObject();
-					en.ewbNo = dr.eway_bill_no;
+					dynamic body = new JObject();
+					body.ewbNo = dr.eway_bill_no;
 					// Every cancellation is sent with reason code 2 and the same fixed remark.
-					en.cancelRsnCode = 2;
-					en.cancelRmrk = "Cancelled the order";
+					body.cancelRsnCode = 2;
+					body.cancelRmrk = "Cancelled the order";
 					// The JSON is compact, with no indentation.
-					return en.ToString(Formatting.None);
+					return body.ToString(Formatting.None);
 				}
 				#endregion
 
