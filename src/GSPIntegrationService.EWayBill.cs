@@ -375,7 +375,7 @@ namespace Integration
 							bill.vehicleNo = dr.vehicle_no.Replace(" ", "").Replace("-", "");
 							bill.vehicleType = "R";
 
-							double TaxableAmount = 0.0;
+							double maxTaxableAmount = 0.0;
 							double BillLineAmounts = 0;
 							foreach (EWayDataInputDetail item in dr.detail)
 							{
@@ -398,9 +398,9 @@ namespace Integration
 								// mainHsnCode takes the HSN of the line with the largest rounded
 								// taxable amount, and on a tie the first such line wins. If no
 								// line is above zero it is never set.
-								if (billDetail.taxableAmount > TaxableAmount)
+								if (billDetail.taxableAmount > maxTaxableAmount)
 								{
-									TaxableAmount = billDetail.taxableAmount;
+									maxTaxableAmount = billDetail.taxableAmount;
 									bill.mainHsnCode = billDetail.hsnCode;
 								}
 								//---------------------------------------
