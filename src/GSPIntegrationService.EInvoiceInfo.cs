@@ -22,11 +22,8 @@ namespace Integration
             {
                 public static IntegrationRetObject GetEInvoiceInfo(EInvoice.GetInfoInput input, DataTable dtResult)
                 {
-                    IntegrationRetObject response = new IntegrationRetObject(IntegrationReturnCode.Error, "Error");
                     try
                     {
-                        string strResp = string.Empty;
-
                         var responseList = new List<EWayResponse>();
 
                         foreach (var item in input.detail)

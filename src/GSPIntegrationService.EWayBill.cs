@@ -58,7 +58,6 @@ namespace Integration
 					// An empty batch is rejected before any URL is built or request made.
 					if (info == null || info.billLists == null || info.billLists.Count <= 0) return new IntegrationRetObject(IntegrationReturnCode.Error, "Invalid Input: info");
 
-					IntegrationRetObject res = new IntegrationRetObject(IntegrationReturnCode.Error, "Error");
 					string cn = string.Empty;
 					List<byte[]> mailPdfs = new List<byte[]>();
 					try
@@ -159,7 +158,6 @@ namespace Integration
 
 				public static IntegrationRetObject CancelEWayBill(CancelEWayInput info, DataTable dtResult)
 				{
-					IntegrationRetObject res = new IntegrationRetObject(IntegrationReturnCode.Error, "Error");
 					try
 					{
 						//----------------------------------------------------------
@@ -257,7 +255,6 @@ namespace Integration
 						BillUploadMain billList = new BillUploadMain();
 						billList.version = "1.0.0621";
 
-						List<string> listGst = new List<string>();
 						Dictionary<string, string> unit = GSPIntegrationService.GetDefaultItemUnits(false);
 
 						foreach (EWayDataInput dr in input)
