@@ -330,17 +330,17 @@ namespace Integration
                 /// <returns>Ok with the token on success, else Error with the message</returns>
                 public static IntegrationRetObject GetToken(string user_gstin,string einv_user_name,string einv_password)
                 {
-                    string header = getUrl(urlType.EInvAuthenticate, user_gstin, "", "", "", "", "", einv_user_name, einv_password);
+                    string url = getUrl(urlType.EInvAuthenticate, user_gstin, "", "", "", "", "", einv_user_name, einv_password);
                     // getUrl signals failure by returning text that begins with "Error", so the
                     // check stops before any network call and passes that text back unchanged as
                     // the message.
-                    if (header.StartsWith("Error"))
+                    if (url.StartsWith("Error"))
                     {
-                        return new IntegrationRetObject(IntegrationReturnCode.Error, header);
+                        return new IntegrationRetObject(IntegrationReturnCode.Error, url);
                     }
-                    // The request has an empty body, so all credentials travel in the header
-                    // string built by getUrl.
-                    ApiResponse output = PostData(header, "", requestType.Get);
+                    // The request has an empty body, so all credentials travel in the query
+                    // string of the url built by getUrl.
+                    ApiResponse output = PostData(url, "", requestType.Get);
                     if (!output.IsSuccess)
                     {
                         // Every failure path logs with the "EInv_" prefix before returning, so
