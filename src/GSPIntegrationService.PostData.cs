@@ -84,7 +84,6 @@ namespace Integration {
             }
 
             private static byte[] postDataGetByteArray(string url, string dataString, requestType rtype) {
-                byte[] outputByteArray;
                 byte[] buffer = new byte[4096];
                 ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls | SecurityProtocolType.Tls11 | SecurityProtocolType.Tls12;
                 WebRequest request = WebRequest.Create(url);
@@ -105,8 +104,7 @@ namespace Integration {
                                 count = responseStream.Read(buffer, 0, buffer.Length);
                                 memory_stream.Write(buffer, 0, count);
                             } while (count != 0);
-                            outputByteArray = memory_stream.ToArray();
-                            return outputByteArray;
+                            return memory_stream.ToArray();
                         }
                     }
                 }
