@@ -141,18 +141,18 @@ namespace Integration
                 // state-cd comes from IntegrationConvert.LeftString over the GSTIN with length 2.
                 keyValuePairs.Add("state-cd", IntegrationConvert.LeftString(gst_no, 2));
                 keyValuePairs.Add("password", "<ASP_PASSWORD>");
-                StringBuilder _str = new StringBuilder();
+                StringBuilder header = new StringBuilder();
                 foreach (var keyValuePair in keyValuePairs)
                 {
                     // Each pair is written as key:value followed by ';'. Keys and values must not
                     // contain ':' or ';', or the header can no longer be split back into the same
                     // pairs.
-                    _str.Append(keyValuePair.Key + ":" + keyValuePair.Value + ";");
+                    header.Append(keyValuePair.Key + ":" + keyValuePair.Value + ";");
                 }
                 // TrimEnd removes every trailing ';', not just the separator. A token that itself
                 // ends in ';' would lose it too. The result has the form
                 // "aspid:...;username:...;...;password:...".
-                return _str.ToString().TrimEnd(';');
+                return header.ToString().TrimEnd(';');
             }
 
             /// <summary>
