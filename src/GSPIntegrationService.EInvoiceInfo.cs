@@ -30,9 +30,9 @@ namespace Integration
                         {
                             // The URL template carries [docnum] and [docdate] placeholders, filled
                             // for each document.
-                            string invInfoURl = TaxPro.getUrl(TaxPro.urlType.EInvGetInfo, input.userGstin, input.token, "", "", "", "", input.einv_user_name, input.einv_password).Replace("[docnum]", item.docNum).Replace("[docdate]", item.docDate);
+                            string invInfoUrl = TaxPro.getUrl(TaxPro.urlType.EInvGetInfo, input.userGstin, input.token, "", "", "", "", input.einv_user_name, input.einv_password).Replace("[docnum]", item.docNum).Replace("[docdate]", item.docDate);
 
-                            var strInvoiceResp = TaxPro.postData(invInfoURl, "", TaxPro.requestType.Get);
+                            var strInvoiceResp = TaxPro.postData(invInfoUrl, "", TaxPro.requestType.Get);
 
                             dynamic resp = IntegrationConvert.JsonToDynamicObject(strInvoiceResp);
 
