@@ -39,7 +39,7 @@ namespace Integration
                             // Reasons are reset for each bill, so one bill's failures never carry
                             // into the next.
                             error_message2 = "";
-                            string includednumber = dataInput.vno;
+                            string billNo = dataInput.vno;
                             GSPIntegrationService.TaxPro.EInvoice.UploadMain retVal = new GSPIntegrationService.TaxPro.EInvoice.UploadMain();
                             retVal.Version = "1.0";
                             retVal.bill_id = dataInput.vid;
@@ -50,7 +50,7 @@ namespace Integration
                             if (dataInput.approved == false)
                             {
                                 error_message2 += "Voucher Not approved" + Environment.NewLine;
-                                AddEWayResponse(dtResult, includednumber, dataInput.irn, error_message2);
+                                AddEWayResponse(dtResult, billNo, dataInput.irn, error_message2);
                                 continue;
                             }
 
@@ -60,7 +60,7 @@ namespace Integration
                             if (!string.IsNullOrWhiteSpace(dataInput.irn) && dataInput.cancel_dt == IntegrationConvert.DBMinimumDate)
                             {
                                 error_message2 += "EInvoice No. Already Generated" + Environment.NewLine;
-                                AddEWayResponse(dtResult, includednumber, dataInput.irn, error_message2);
+                                AddEWayResponse(dtResult, billNo, dataInput.irn, error_message2);
                                 continue;
                             }
 
@@ -84,7 +84,7 @@ namespace Integration
                             if (negativeqtyfound && positiveqtyfound)
                             {
                                 error_message2 += "Positive and Negative Qty in Same Bill" + Environment.NewLine;
-                                AddEWayResponse(dtResult, includednumber, dataInput.irn, error_message2);
+                                AddEWayResponse(dtResult, billNo, dataInput.irn, error_message2);
                                 continue;
                             }
 
@@ -130,14 +130,14 @@ namespace Integration
                                 error_message2 += "Invalid VType " + dataInput.invoice_type.ToString() + Environment.NewLine;
                             }
 
-                            retVal.DocDtls.No = includednumber;
+                            retVal.DocDtls.No = billNo;
                             // The bill number may not start with "/" or "-" and may hold at most
                             // 16 characters.
-                            if (includednumber.StartsWith("/") || includednumber.StartsWith("-"))
+                            if (billNo.StartsWith("/") || billNo.StartsWith("-"))
                             {
                                 error_message2 += "Bill No start with Invalid character(/, -) " + Environment.NewLine;
                             }
-                            if (includednumber.Length > 16)
+                            if (billNo.Length > 16)
                             {
                                 error_message2 += "Bill No Length should not exceed 16 digits " + Environment.NewLine;
                             }
@@ -415,7 +415,7 @@ namespace Integration
                                     if (retVal.ExpDtls.ShipBNo.Length < 1 || retVal.ExpDtls.ShipBNo.Length > 20)
                                     {
                                         error_message2 += "Shipping Tracking No length should be between 1 to 20 only" + Environment.NewLine;
-                                        AddEWayResponse(dtResult, includednumber, dataInput.irn, error_message2);
+                                        AddEWayResponse(dtResult, billNo, dataInput.irn, error_message2);
                                         retVal.ExpDtls.ShipBNo = null;
                                         retVal.ExpDtls.ShipBDt = null;
                                     }
@@ -866,7 +866,7 @@ namespace Integration
                             // with no reason at all are added.
                             if (!string.IsNullOrWhiteSpace(error_message2))
                             {
-                                AddEWayResponse(dtResult, includednumber, dataInput.irn, error_message2);
+                                AddEWayResponse(dtResult, billNo, dataInput.irn, error_message2);
                                 continue;
                             }
                             ret_val.Add(retVal);
