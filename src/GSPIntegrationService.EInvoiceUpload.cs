@@ -24,7 +24,7 @@ namespace Integration
                 public static List<GSPIntegrationService.TaxPro.EInvoice.UploadMain> GetEInvoice(List<GSPIntegrationService.TaxPro.EInvoice.EInvoiceDataInput> input, DataTable dtResult, ProjectMode project_mode, out string error_message)
                 {
                     error_message = string.Empty;
-                    string error_message2 = "";
+                    string reasons = "";
                     try
                     {
                         if (input == null || input.Count <= 0)
@@ -38,7 +38,7 @@ namespace Integration
                         {
                             // Reasons are reset for each bill, so one bill's failures never carry
                             // into the next.
-                            error_message2 = "";
+                            reasons = "";
                             string billNo = dataInput.vno;
                             GSPIntegrationService.TaxPro.EInvoice.UploadMain retVal = new GSPIntegrationService.TaxPro.EInvoice.UploadMain();
                             retVal.Version = "1.0";
@@ -49,8 +49,8 @@ namespace Integration
                             // they carry only this one reason.
                             if (dataInput.approved == false)
                             {
-                                error_message2 += "Voucher Not approved" + Environment.NewLine;
-                                AddEWayResponse(dtResult, billNo, dataInput.irn, error_message2);
+                                reasons += "Voucher Not approved" + Environment.NewLine;
+                                AddEWayResponse(dtResult, billNo, dataInput.irn, reasons);
                                 continue;
                             }
 
@@ -59,8 +59,8 @@ namespace Integration
                             // is recorded, the bill is built again.
                             if (!string.IsNullOrWhiteSpace(dataInput.irn) && dataInput.cancel_dt == IntegrationConvert.DBMinimumDate)
                             {
-                                error_message2 += "EInvoice No. Already Generated" + Environment.NewLine;
-                                AddEWayResponse(dtResult, billNo, dataInput.irn, error_message2);
+                                reasons += "EInvoice No. Already Generated" + Environment.NewLine;
+                                AddEWayResponse(dtResult, billNo, dataInput.irn, reasons);
                                 continue;
                             }
 
@@ -83,8 +83,8 @@ namespace Integration
                             // A mixed-sign bill is written out at once with only this reason.
                             if (negativeqtyfound && positiveqtyfound)
                             {
-                                error_message2 += "Positive and Negative Qty in Same Bill" + Environment.NewLine;
-                                AddEWayResponse(dtResult, billNo, dataInput.irn, error_message2);
+                                reasons += "Positive and Negative Qty in Same Bill" + Environment.NewLine;
+                                AddEWayResponse(dtResult, billNo, dataInput.irn, reasons);
                                 continue;
                             }
 
@@ -107,7 +107,7 @@ namespace Integration
                                 // length-checked only when it is not blank.
                                 if (!string.IsNullOrWhiteSpace(retVal.TranDtls.EcmGstin) && retVal.TranDtls.EcmGstin.Length != 15)
                                 {
-                                    error_message2 += "ECommPartyGST No. Length should be 15 only" + Environment.NewLine;
+                                    reasons += "ECommPartyGST No. Length should be 15 only" + Environment.NewLine;
                                 }
                             }
                             else
@@ -127,7 +127,7 @@ namespace Integration
                             if (dataInput.invoice_type == GSPIntegrationService.TaxPro.EInvoice.InvoiceType.None)
                             {
                                 retVal.DocDtls.Typ = "";
-                                error_message2 += "Invalid VType " + dataInput.invoice_type.ToString() + Environment.NewLine;
+                                reasons += "Invalid VType " + dataInput.invoice_type.ToString() + Environment.NewLine;
                             }
 
                             retVal.DocDtls.No = billNo;
@@ -135,11 +135,11 @@ namespace Integration
                             // 16 characters.
                             if (billNo.StartsWith("/") || billNo.StartsWith("-"))
                             {
-                                error_message2 += "Bill No start with Invalid character(/, -) " + Environment.NewLine;
+                                reasons += "Bill No start with Invalid character(/, -) " + Environment.NewLine;
                             }
                             if (billNo.Length > 16)
                             {
-                                error_message2 += "Bill No Length should not exceed 16 digits " + Environment.NewLine;
+                                reasons += "Bill No Length should not exceed 16 digits " + Environment.NewLine;
                             }
                             // Dates in the year 2000 or earlier are treated as not set and sent as
                             // null; other dates use the dd/MM/yyyy pattern. Transport,
@@ -183,15 +183,15 @@ namespace Integration
 
                             if (retVal.SellerDtls.Gstin.Length != 15)
                             {
-                                error_message2 += "Location GSTIN length should be 15 only " + Environment.NewLine;
+                                reasons += "Location GSTIN length should be 15 only " + Environment.NewLine;
                             }
                             if (retVal.SellerDtls.LglNm.Length < 3 || retVal.SellerDtls.LglNm.Length > 100)
                             {
-                                error_message2 += "Location Print name length should between 3 to 100 only " + Environment.NewLine;
+                                reasons += "Location Print name length should between 3 to 100 only " + Environment.NewLine;
                             }
                             if (retVal.SellerDtls.Addr1.Length < 3 || retVal.SellerDtls.Addr1.Length > 100)
                             {
-                                error_message2 += "Location Address 1 length should between 3 to 100 only " + Environment.NewLine;
+                                reasons += "Location Address 1 length should between 3 to 100 only " + Environment.NewLine;
                             }
                             // A blank second address line is sent as null, whereas a short first
                             // line is an error.
@@ -201,21 +201,21 @@ namespace Integration
                             }
                             if (retVal.SellerDtls.Loc.Length < 3 || retVal.SellerDtls.Loc.Length > 50)
                             {
-                                error_message2 += "Location State Name length should between 3 to 50 only " + Environment.NewLine;
+                                reasons += "Location State Name length should between 3 to 50 only " + Environment.NewLine;
                             }
                             // The pin must be a six-digit number, from 100000 to 999999.
                             if (retVal.SellerDtls.Pin < 100000 || retVal.SellerDtls.Pin > 999999)
                             {
-                                error_message2 += "Location Pin is not correct " + Environment.NewLine;
+                                reasons += "Location Pin is not correct " + Environment.NewLine;
                             }
                             // The padded code is parsed back to a number, so "00" fails here.
                             if (IntegrationConvert.ToInt32(retVal.SellerDtls.Stcd) == 0)
                             {
-                                error_message2 += "Location State Code cannot be zero " + Environment.NewLine;
+                                reasons += "Location State Code cannot be zero " + Environment.NewLine;
                             }
                             if (!string.IsNullOrWhiteSpace(retVal.SellerDtls.Ph) && (retVal.SellerDtls.Ph.Length < 6 || retVal.SellerDtls.Ph.Length > 12))
                             {
-                                error_message2 += "Location Phone length should between 6 to 12 only " + Environment.NewLine;
+                                reasons += "Location Phone length should between 6 to 12 only " + Environment.NewLine;
                             }
                             else if (string.IsNullOrWhiteSpace(retVal.SellerDtls.Ph))
                             {
@@ -223,7 +223,7 @@ namespace Integration
                             }
                             if (!string.IsNullOrWhiteSpace(retVal.SellerDtls.Em) && (retVal.SellerDtls.Em.Length < 6 || retVal.SellerDtls.Em.Length > 100))
                             {
-                                error_message2 += "Location Email length should between 6 to 100 only " + Environment.NewLine;
+                                reasons += "Location Email length should between 6 to 100 only " + Environment.NewLine;
                             }
                             else if (string.IsNullOrWhiteSpace(retVal.SellerDtls.Em))
                             {
@@ -234,18 +234,18 @@ namespace Integration
                             // The buyer GSTIN length is checked only for non-export bills.
                             if (dataInput.export_case == false && retVal.BuyerDtls.Gstin.Length != 15)
                             {
-                                error_message2 += "Buyer GSTIN length should be 15 only " + Environment.NewLine;
+                                reasons += "Buyer GSTIN length should be 15 only " + Environment.NewLine;
                             }
                             retVal.BuyerDtls.LglNm = dataInput.party_name;
                             retVal.BuyerDtls.TrdNm = dataInput.party_name;
                             if (retVal.BuyerDtls.LglNm.Length < 3 || retVal.BuyerDtls.LglNm.Length > 100)
                             {
-                                error_message2 += "Party name length should between 3 to 100 only " + Environment.NewLine;
+                                reasons += "Party name length should between 3 to 100 only " + Environment.NewLine;
                             }
                             retVal.BuyerDtls.Addr1 = IntegrationConvert.LeftString(dataInput.party_address_1.Replace("\r", " ").Replace("\n", " "), 100);
                             if (retVal.BuyerDtls.Addr1.Length < 3 || retVal.BuyerDtls.Addr1.Length > 100)
                             {
-                                error_message2 += "Party Address length should between 3 to 100 only " + Environment.NewLine;
+                                reasons += "Party Address length should between 3 to 100 only " + Environment.NewLine;
                             }
                             if (dataInput.party_address_2 == null)
                             {
@@ -262,7 +262,7 @@ namespace Integration
                             retVal.BuyerDtls.Ph = dataInput.party_phone;
                             if (!string.IsNullOrWhiteSpace(retVal.BuyerDtls.Ph) && (retVal.BuyerDtls.Ph.Length < 6 || retVal.BuyerDtls.Ph.Length > 12))
                             {
-                                error_message2 += "Party Phone length should between 6 to 12 only " + Environment.NewLine;
+                                reasons += "Party Phone length should between 6 to 12 only " + Environment.NewLine;
                             }
                             else if (string.IsNullOrWhiteSpace(retVal.BuyerDtls.Ph))
                             {
@@ -271,7 +271,7 @@ namespace Integration
                             retVal.BuyerDtls.Em = dataInput.party_email;
                             if (!string.IsNullOrWhiteSpace(retVal.BuyerDtls.Em) && (retVal.BuyerDtls.Em.Length < 6 || retVal.BuyerDtls.Em.Length > 100))
                             {
-                                error_message2 += "Party Email length should between 6 to 100 only " + Environment.NewLine;
+                                reasons += "Party Email length should between 6 to 100 only " + Environment.NewLine;
                             }
                             else if (string.IsNullOrWhiteSpace(retVal.BuyerDtls.Em))
                             {
@@ -282,7 +282,7 @@ namespace Integration
                             // is held to 50.
                             if (retVal.BuyerDtls.Loc.Length < 3 || retVal.BuyerDtls.Loc.Length > 100)
                             {
-                                error_message2 += "Party State Name length should between 3 to 100 only " + Environment.NewLine;
+                                reasons += "Party State Name length should between 3 to 100 only " + Environment.NewLine;
                             }
                             // Export bills, other than SEZWP and a None supply type, have the
                             // buyer's pin, GSTIN, place of supply and state code replaced with
@@ -313,17 +313,17 @@ namespace Integration
                                 // characters and fails this check.
                                 if (retVal.BuyerDtls.Pos.Length < 1 || retVal.BuyerDtls.Pos.Length > 2)
                                 {
-                                    error_message2 += "Destination Code length should between 1 to 2 only " + Environment.NewLine;
+                                    reasons += "Destination Code length should between 1 to 2 only " + Environment.NewLine;
                                 }
                                 retVal.BuyerDtls.Pin = dataInput.party_pin;
                                 if (retVal.BuyerDtls.Pin < 100000 || retVal.BuyerDtls.Pin > 999999)
                                 {
-                                    error_message2 += "Party Pin is not correct " + Environment.NewLine;
+                                    reasons += "Party Pin is not correct " + Environment.NewLine;
                                 }
                                 retVal.BuyerDtls.Stcd = dataInput.party_state_code.ToString("D2");
                                 if (dataInput.party_state_code == 0)
                                 {
-                                    error_message2 += "Party State Code cannot be zero " + Environment.NewLine;
+                                    reasons += "Party State Code cannot be zero " + Environment.NewLine;
                                 }
                             }
 
@@ -380,19 +380,19 @@ namespace Integration
                                 // one.
                                 if (valid_shipping_gst == true && retVal.ShipDtls.Gstin.Length != 15 && retVal.ShipDtls.Gstin != "URP")
                                 {
-                                    error_message2 += "Shipping GSTIN length should be 15 only " + Environment.NewLine;
+                                    reasons += "Shipping GSTIN length should be 15 only " + Environment.NewLine;
                                 }
                                 if (retVal.ShipDtls.Loc.Length < 3 || retVal.ShipDtls.Loc.Length > 100)
                                 {
-                                    error_message2 += "Shipping Party State Name length should between 3 to 100 only " + Environment.NewLine;
+                                    reasons += "Shipping Party State Name length should between 3 to 100 only " + Environment.NewLine;
                                 }
                                 if (retVal.ShipDtls.Pin < 100000 || retVal.ShipDtls.Pin > 999999)
                                 {
-                                    error_message2 += "Shipping Party Pin is not correct " + Environment.NewLine;
+                                    reasons += "Shipping Party Pin is not correct " + Environment.NewLine;
                                 }
                                 if (IntegrationConvert.ToInt32(retVal.ShipDtls.Stcd) == 0)
                                 {
-                                    error_message2 += "Shipping Party State Code cannot be zero " + Environment.NewLine;
+                                    reasons += "Shipping Party State Code cannot be zero " + Environment.NewLine;
                                 }
                             }
 
@@ -414,8 +414,8 @@ namespace Integration
                                     retVal.ExpDtls.ShipBNo = dataInput.export_transporter_doc_no;
                                     if (retVal.ExpDtls.ShipBNo.Length < 1 || retVal.ExpDtls.ShipBNo.Length > 20)
                                     {
-                                        error_message2 += "Shipping Tracking No length should be between 1 to 20 only" + Environment.NewLine;
-                                        AddEWayResponse(dtResult, billNo, dataInput.irn, error_message2);
+                                        reasons += "Shipping Tracking No length should be between 1 to 20 only" + Environment.NewLine;
+                                        AddEWayResponse(dtResult, billNo, dataInput.irn, reasons);
                                         retVal.ExpDtls.ShipBNo = null;
                                         retVal.ExpDtls.ShipBDt = null;
                                     }
@@ -433,7 +433,7 @@ namespace Integration
                                 {
                                     if (retVal.ExpDtls.Port.Length < 2 || retVal.ExpDtls.Port.Length > 10)
                                     {
-                                        error_message2 += "Port Of Discharge length should be between 2 to 10 only" + Environment.NewLine;
+                                        reasons += "Port Of Discharge length should be between 2 to 10 only" + Environment.NewLine;
                                     }
                                 }
                                 else
@@ -447,14 +447,14 @@ namespace Integration
                                 {
                                     if (retVal.ExpDtls.ForCur.Length < 3 || retVal.ExpDtls.ForCur.Length > 16)
                                     {
-                                        error_message2 += "Currency Code length should be between 3 to 16 only" + Environment.NewLine;
+                                        reasons += "Currency Code length should be between 3 to 16 only" + Environment.NewLine;
                                     }
                                 }
                                 retVal.ExpDtls.CntCode = dataInput.party_country;
                                 // A country code, when given, must be exactly two characters.
                                 if (!string.IsNullOrWhiteSpace(retVal.ExpDtls.CntCode) && retVal.ExpDtls.CntCode.Length != 2)
                                 {
-                                    error_message2 += "Country Code length should be 2 only" + Environment.NewLine;
+                                    reasons += "Country Code length should be 2 only" + Environment.NewLine;
                                 }
                                 retVal.ExpDtls.ExpDuty = 0;
                             }
@@ -570,7 +570,7 @@ namespace Integration
                                 itemDetail.PrdDesc = RemoveSpecialCharacter(detail.item_description);
                                 if (itemDetail.PrdDesc.Length < 3 || itemDetail.PrdDesc.Length > 300)
                                 {
-                                    error_message2 += "Detail: Item Description Length should be between 3 to 300 only";
+                                    reasons += "Detail: Item Description Length should be between 3 to 300 only";
                                 }
                                 if (detail.is_service_item)
                                 {
@@ -583,12 +583,12 @@ namespace Integration
                                 itemDetail.HsnCd = detail.hsn_code;
                                 if (itemDetail.HsnCd.Length < 4 || itemDetail.HsnCd.Length > 8)
                                 {
-                                    error_message2 += "Detail: HSN Code Length should be between 3 to 8 only";
+                                    reasons += "Detail: HSN Code Length should be between 3 to 8 only";
                                 }
                                 itemDetail.Barcde = detail.barcode;
                                 if (itemDetail.Barcde.Length < 3 || itemDetail.Barcde.Length > 30)
                                 {
-                                    error_message2 += "Detail: Item Code Length should be between 3 to 30 only";
+                                    reasons += "Detail: Item Code Length should be between 3 to 30 only";
                                 }
                                 // Quantities are sent to three decimal places.
                                 itemDetail.Qty = Math.Round(detail.qty, 3);
@@ -598,7 +598,7 @@ namespace Integration
                                 itemDetail.Unit = detail.unit_name.ToUpper();
                                 if (itemDetail.Unit.Length < 3 || itemDetail.Unit.Length > 8)
                                 {
-                                    error_message2 += "Detail: Unit Length should be between 3 to 8 only";
+                                    reasons += "Detail: Unit Length should be between 3 to 8 only";
                                 }
                                 {
                                     // TotAmt is the gross line amount. In ElriviaPlus it is
@@ -748,7 +748,7 @@ namespace Integration
                                     }
                                     else if (itemDetail.OrdLineRef.Length < 1 || itemDetail.OrdLineRef.Length > 50)
                                     {
-                                        error_message2 += "Detail: OrdLineRef Length should be between 1 to 50 only";
+                                        reasons += "Detail: OrdLineRef Length should be between 1 to 50 only";
                                     }
 
                                     if (string.IsNullOrWhiteSpace(detail.batch_no))
@@ -841,7 +841,7 @@ namespace Integration
                             // A zero invoice total is refused.
                             if (retVal.ValDtls.TotInvVal == 0)
                             {
-                                error_message2 += "Bill Amount cannot be zero" + Environment.NewLine;
+                                reasons += "Bill Amount cannot be zero" + Environment.NewLine;
                             }
                             // The sums are rounded again to two places after they have been
                             // accumulated.
@@ -857,16 +857,16 @@ namespace Integration
                             // always fails here.
                             if (retVal.ValDtls.AssVal == 0)
                             {
-                                error_message2 += "Ass. Value cannot be zero" + Environment.NewLine;
+                                reasons += "Ass. Value cannot be zero" + Environment.NewLine;
                             }
                             retVal.ValDtls.RndOffAmt = Math.Round(dataInput.round_off, 2);
 
                             // Any gathered reason keeps the whole bill out of the returned list,
                             // and all its reasons are written to dtResult together. Only bills
                             // with no reason at all are added.
-                            if (!string.IsNullOrWhiteSpace(error_message2))
+                            if (!string.IsNullOrWhiteSpace(reasons))
                             {
-                                AddEWayResponse(dtResult, billNo, dataInput.irn, error_message2);
+                                AddEWayResponse(dtResult, billNo, dataInput.irn, reasons);
                                 continue;
                             }
                             ret_val.Add(retVal);
