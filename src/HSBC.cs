@@ -451,10 +451,10 @@ namespace Integration
 
                 byte[] decoded = Convert.FromBase64String(responseBase64);
                 byte[] decodedOutput;
-                string extrPubKeyFile = IntegrationConvert.GetServiceExecutionDirectory(AbFilePath.Configuration, false) + "\\" + m_escapePrivateKeyFile + ".asc";
-                if (!File.Exists(extrPubKeyFile))
+                string clientPrivateKeyFile = IntegrationConvert.GetServiceExecutionDirectory(AbFilePath.Configuration, false) + "\\" + m_clientPrivateKeyFile + ".asc";
+                if (!File.Exists(clientPrivateKeyFile))
                 {
-                    error = "File not found: " + extrPubKeyFile;
+                    error = "File not found: " + clientPrivateKeyFile;
                     return "";
                 }
 
@@ -464,7 +464,7 @@ namespace Integration
                     {
                         using (Stream inputStream = new MemoryStream(decoded))
                         {
-                            hsbc.Decrypt(inputStream, outFileStream, extrPubKeyFile, m_escapePvtKeyPass);
+                            hsbc.Decrypt(inputStream, outFileStream, clientPrivateKeyFile, m_clientPrivateKeyPass);
                         }
                         decodedOutput = outFileStream.ToArray();
                     }
@@ -1105,8 +1105,8 @@ namespace Integration
             GetBankStatement
         }
 
-        private static string m_escapePrivateKeyFile = "Extreme_private_prod";
+        private static string m_clientPrivateKeyFile = "Extreme_private_prod";
         private static string m_hsbcPublicKeyFile = "HSBCPublicKeyPGP";
-        private static string m_escapePvtKeyPass = "<PRIVATE_KEY_PASSPHRASE>";
+        private static string m_clientPrivateKeyPass = "<PRIVATE_KEY_PASSPHRASE>";
     }
 }
