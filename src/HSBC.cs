@@ -406,10 +406,10 @@ namespace Integration
                 return new IntegrationRetObject(IntegrationReturnCode.Error, "Client Private file " + strClientPrivateKeyFile + " not found");
             }
 
-            using (ABPGPEncryptDecrypt hsbc = new ABPGPEncryptDecrypt())
+            using (ABPGPEncryptDecrypt pgp = new ABPGPEncryptDecrypt())
             {
                 ABLogger.LogInfo(MethodInfo.GetCurrentMethod(), "Step 2.1: HSBCPublicKeyPath " + strHSBCPublicKeyFile + " Extreme_private: " + strClientPrivateKeyFile, "HSBC_");
-                string outData = hsbc.EncryptFileAndSign(strInput, strHSBCPublicKeyFile, strClientPrivateKeyFile, "<PRIVATE_KEY_PASSPHRASE>");
+                string outData = pgp.EncryptFileAndSign(strInput, strHSBCPublicKeyFile, strClientPrivateKeyFile, "<PRIVATE_KEY_PASSPHRASE>");
                 ABLogger.LogInfo(MethodInfo.GetCurrentMethod(), "Step 2.2: EncryptFileAndSign " + outData, "HSBC_");
                 return new IntegrationRetObject(IntegrationReturnCode.Ok, outData);
             }
@@ -458,13 +458,13 @@ namespace Integration
                     return "";
                 }
 
-                using (ABPGPEncryptDecrypt hsbc = new ABPGPEncryptDecrypt())
+                using (ABPGPEncryptDecrypt pgp = new ABPGPEncryptDecrypt())
                 {
                     using (MemoryStream outFileStream = new MemoryStream())
                     {
                         using (Stream inputStream = new MemoryStream(decoded))
                         {
-                            hsbc.Decrypt(inputStream, outFileStream, clientPrivateKeyFile, m_clientPrivateKeyPass);
+                            pgp.Decrypt(inputStream, outFileStream, clientPrivateKeyFile, m_clientPrivateKeyPass);
                         }
                         decodedOutput = outFileStream.ToArray();
                     }
