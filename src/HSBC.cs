@@ -361,7 +361,7 @@ namespace Integration
                 List<GetBankStatementResponse> list = new List<GetBankStatementResponse>();
                 foreach (dynamic item in result.transactions.transaction)
                 {
-                    GetBankStatementResponse response2 = new GetBankStatementResponse
+                    GetBankStatementResponse entry = new GetBankStatementResponse
                     {
                         transactionReference = IntegrationConvert.ToString(item.items.transactionReference),
                         statementReference = IntegrationConvert.ToString(item.items.statementReference),
@@ -369,7 +369,7 @@ namespace Integration
                         transactionInformation = IntegrationConvert.ToString(item.items.transactionInformation),
                         transactionAmount = IntegrationConvert.ToDouble(item.items.transactionAmount.amount)
                     };
-                    list.Add(response2);
+                    list.Add(entry);
                 }
 
                 return new IntegrationRetObject(IntegrationReturnCode.Ok, "")
