@@ -162,7 +162,7 @@ namespace Integration
 
         public static List<amazon_generate_settlement_response_detail> GetSettlementInfo(DataTable dt, string from_date, string to_date, string date_format)
         {
-            List<amazon_generate_settlement_response_detail> lst = new List<amazon_generate_settlement_response_detail>();
+            List<amazon_generate_settlement_response_detail> details = new List<amazon_generate_settlement_response_detail>();
             DataRow objHeaderRow = null;
             int nPos = -1;
             for (int i = 0; i < dt.Rows.Count; i++)
@@ -227,30 +227,30 @@ namespace Integration
                         // Orders whose four sums are all zero produce no entry.
                         if (amount != 0 || tcs != 0 || charges != 0 || prmo != 0)
                         {
-                            amazon_generate_settlement_response_detail obj = new amazon_generate_settlement_response_detail();
-                            obj.settlement_id = IntegrationConvert.ToString(objHeaderRow["settlement-id"]);
-                            obj.settlement_start_date = IntegrationConvert.ToDateTimeString(ToDateTime(objHeaderRow["settlement-start-date"], date_format));
-                            obj.settlement_end_date = IntegrationConvert.ToDateTimeString(ToDateTime(objHeaderRow["settlement-end-date"], date_format));
-                            obj.settlement_deposite_date = IntegrationConvert.ToDateTimeString(ToDateTime(objHeaderRow["deposit-date"], date_format));
-                            obj.total_amount = IntegrationConvert.ToDouble(objHeaderRow["total-amount"]);
+                            amazon_generate_settlement_response_detail detail = new amazon_generate_settlement_response_detail();
+                            detail.settlement_id = IntegrationConvert.ToString(objHeaderRow["settlement-id"]);
+                            detail.settlement_start_date = IntegrationConvert.ToDateTimeString(ToDateTime(objHeaderRow["settlement-start-date"], date_format));
+                            detail.settlement_end_date = IntegrationConvert.ToDateTimeString(ToDateTime(objHeaderRow["settlement-end-date"], date_format));
+                            detail.settlement_deposite_date = IntegrationConvert.ToDateTimeString(ToDateTime(objHeaderRow["deposit-date"], date_format));
+                            detail.total_amount = IntegrationConvert.ToDouble(objHeaderRow["total-amount"]);
                             // All rows with an empty order id are reported together under
                             // "OthAmount".
-                            obj.order_id = order_id == "" ? "OthAmount" : order_id;
-                            obj.amount = amount;
-                            obj.tcs = tcs;
-                            obj.charges = charges;
-                            obj.promo = prmo;
+                            detail.order_id = order_id == "" ? "OthAmount" : order_id;
+                            detail.amount = amount;
+                            detail.tcs = tcs;
+                            detail.charges = charges;
+                            detail.promo = prmo;
                             // Example: item prices 500 and 300, TCS -8, fees -60 and promotion -20
                             // give a net pay of 800 - 8 - 60 - 20 = 712.
-                            obj.net_pay = amount + tcs + charges + prmo;
-                            obj.narration = narration;
-                            lst.Add(obj);
+                            detail.net_pay = amount + tcs + charges + prmo;
+                            detail.narration = narration;
+                            details.Add(detail);
                         }
                     }
                 }
             }
 
-            return lst;
+            return details;
         }
 
         [DataContract]
