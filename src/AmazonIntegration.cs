@@ -164,7 +164,7 @@ namespace Integration
         {
             List<amazon_generate_settlement_response_detail> details = new List<amazon_generate_settlement_response_detail>();
             DataRow objHeaderRow = null;
-            int nPos = -1;
+            int headerRowIndex = -1;
             for (int i = 0; i < dt.Rows.Count; i++)
             {
                 DataRow row = dt.Rows[i];
@@ -174,7 +174,7 @@ namespace Integration
                 if (IntegrationConvert.ToString(row["amount-type"]) == "" && IntegrationConvert.ToString(row["order-id"]) == "" && IntegrationConvert.ToDouble(row["amount"]) == 0)
                 {
                     objHeaderRow = row;
-                    nPos = i;
+                    headerRowIndex = i;
                     break;
                 }
             }
@@ -191,7 +191,7 @@ namespace Integration
                 // The header row is skipped as a starting point. Its order id is empty, so it is
                 // still picked up by the Select for the empty-id group, where it adds a zero
                 // amount.
-                if (i != nPos)
+                if (i != headerRowIndex)
                 {
                     string order_id = IntegrationConvert.ToString(dt.Rows[i]["order-id"]);
                     if (!lstProcessedOrder.Contains(order_id))
