@@ -201,7 +201,7 @@ namespace Integration
                         // filter literal early.
                         DataRow[] rows = dt.Select("[order-id] = '" + order_id.Replace("'", "''") + "'");
 
-                        double amount = 0, tcs = 0, charges = 0, prmo = 0;
+                        double amount = 0, tcs = 0, charges = 0, promo = 0;
                         string narration = "";
                         foreach (var row in rows)
                         {
@@ -214,7 +214,7 @@ namespace Integration
                             else if (IntegrationConvert.ToString(row["amount-type"]) == "ItemFees")
                                 charges += IntegrationConvert.ToDouble(row["amount"]);
                             else if (IntegrationConvert.ToString(row["amount-type"]) == "Promotion")
-                                prmo += IntegrationConvert.ToDouble(row["amount"]);
+                                promo += IntegrationConvert.ToDouble(row["amount"]);
                             else
                                 amount += IntegrationConvert.ToDouble(row["amount"]);
 
@@ -225,7 +225,7 @@ namespace Integration
                                 narration += IntegrationConvert.ToString(row["amount-type"]) + " " + IntegrationConvert.ToString(row["amount-description"]) + " " + IntegrationConvert.ToDouble(row["amount"]) + ", ";
                         }
                         // Orders whose four sums are all zero produce no entry.
-                        if (amount != 0 || tcs != 0 || charges != 0 || prmo != 0)
+                        if (amount != 0 || tcs != 0 || charges != 0 || promo != 0)
                         {
                             amazon_generate_settlement_response_detail detail = new amazon_generate_settlement_response_detail();
                             detail.settlement_id = IntegrationConvert.ToString(objHeaderRow["settlement-id"]);
@@ -239,10 +239,10 @@ namespace Integration
                             detail.amount = amount;
                             detail.tcs = tcs;
                             detail.charges = charges;
-                            detail.promo = prmo;
+                            detail.promo = promo;
                             // Example: item prices 500 and 300, TCS -8, fees -60 and promotion -20
                             // give a net pay of 800 - 8 - 60 - 20 = 712.
-                            detail.net_pay = amount + tcs + charges + prmo;
+                            detail.net_pay = amount + tcs + charges + promo;
                             detail.narration = narration;
                             details.Add(detail);
                         }
