@@ -651,26 +651,26 @@ namespace Integration
             try
             {
                 DataTable dtCSV = new DataTable();
-                var columnHeaderLines = File.ReadAllLines(CSVFilePath);
+                var lines = File.ReadAllLines(CSVFilePath);
                 // An empty file gives null, not an empty table.
-                if (columnHeaderLines == null || columnHeaderLines.Length == 0)
+                if (lines == null || lines.Length == 0)
                     return null;
-                var columnHeader = columnHeaderLines[0].Split(seperator);
+                var columnHeader = lines[0].Split(seperator);
 
-                foreach (string row in columnHeader)
-                    dtCSV.Columns.Add(row.Replace("\"", "").Replace("/", "_"));
+                foreach (string header in columnHeader)
+                    dtCSV.Columns.Add(header.Replace("\"", "").Replace("/", "_"));
 
-                for (int i = 1; i < columnHeaderLines.Length; i++)
+                for (int i = 1; i < lines.Length; i++)
                 {
                     DataRow dr = dtCSV.NewRow();
-                    var str = columnHeaderLines[i].Split(seperator);
+                    var fields = lines[i].Split(seperator);
                     int j = 0;
                     // Fields are matched to headers by position. A line with fewer fields than
                     // headers throws and the whole read returns null, while extra fields are
                     // ignored.
                     foreach (string col in columnHeader)
                     {
-                        dr[col.Replace("\"", "").Replace("/", "_")] = IntegrationConvert.ToString(str[j]).Replace("\"", "");
+                        dr[col.Replace("\"", "").Replace("/", "_")] = IntegrationConvert.ToString(fields[j]).Replace("\"", "");
                         j++;
                     }
                     dtCSV.Rows.Add(dr);
