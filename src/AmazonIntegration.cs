@@ -492,8 +492,8 @@ namespace Integration
             {
                 // Dashes become slashes and anything after the first space, such as a time, is
                 // dropped. Example: "05-03-24 10:00" becomes the parts "05", "03" and "24".
-                string[] str = IntegrationConvert.ToString(objDate).Replace("-", "/").Split(' ');
-                str = str[0].Split('/');
+                string[] parts = IntegrationConvert.ToString(objDate).Replace("-", "/").Split(' ');
+                parts = parts[0].Split('/');
                 int yyyy = 0;
                 int MM = 0;
                 int dd = 0;
@@ -502,39 +502,39 @@ namespace Integration
                 // '/' or '-'.
                 if (date_format == "ddMMyyyy")
                 {
-                    yyyy = IntegrationConvert.ToInt32(str[2]);
-                    MM = IntegrationConvert.ToInt32(str[1]);
-                    dd = IntegrationConvert.ToInt32(str[0]);
+                    yyyy = IntegrationConvert.ToInt32(parts[2]);
+                    MM = IntegrationConvert.ToInt32(parts[1]);
+                    dd = IntegrationConvert.ToInt32(parts[0]);
                 }
                 else if (date_format == "ddMMyy")
                 {
-                    yyyy = 2000 + IntegrationConvert.ToInt32(str[2]);
-                    MM = IntegrationConvert.ToInt32(str[1]);
-                    dd = IntegrationConvert.ToInt32(str[0]);
+                    yyyy = 2000 + IntegrationConvert.ToInt32(parts[2]);
+                    MM = IntegrationConvert.ToInt32(parts[1]);
+                    dd = IntegrationConvert.ToInt32(parts[0]);
                 }
                 else if (date_format == "MMddyyyy")
                 {
-                    yyyy = IntegrationConvert.ToInt32(str[2]);
-                    MM = IntegrationConvert.ToInt32(str[0]);
-                    dd = IntegrationConvert.ToInt32(str[1]);
+                    yyyy = IntegrationConvert.ToInt32(parts[2]);
+                    MM = IntegrationConvert.ToInt32(parts[0]);
+                    dd = IntegrationConvert.ToInt32(parts[1]);
                 }
                 else if (date_format == "MMddyy")
                 {
-                    yyyy = 2000 + IntegrationConvert.ToInt32(str[2]);
-                    MM = IntegrationConvert.ToInt32(str[0]);
-                    dd = IntegrationConvert.ToInt32(str[1]);
+                    yyyy = 2000 + IntegrationConvert.ToInt32(parts[2]);
+                    MM = IntegrationConvert.ToInt32(parts[0]);
+                    dd = IntegrationConvert.ToInt32(parts[1]);
                 }
                 else if (date_format == "yyyyMMdd")
                 {
-                    yyyy = IntegrationConvert.ToInt32(str[0]);
-                    MM = IntegrationConvert.ToInt32(str[1]);
-                    dd = IntegrationConvert.ToInt32(str[2]);
+                    yyyy = IntegrationConvert.ToInt32(parts[0]);
+                    MM = IntegrationConvert.ToInt32(parts[1]);
+                    dd = IntegrationConvert.ToInt32(parts[2]);
                 }
                 else if (date_format == "yyMMdd")
                 {
-                    yyyy = 2000 + IntegrationConvert.ToInt32(str[0]);
-                    MM = IntegrationConvert.ToInt32(str[1]);
-                    dd = IntegrationConvert.ToInt32(str[2]);
+                    yyyy = 2000 + IntegrationConvert.ToInt32(parts[0]);
+                    MM = IntegrationConvert.ToInt32(parts[1]);
+                    dd = IntegrationConvert.ToInt32(parts[2]);
                 }
 
                 // Two-digit years are lifted into the 2000s, even under a four-digit format.
