@@ -412,31 +412,31 @@ namespace Integration
         /// </summary>
         private static string GetURL(url_type urltype)
         {
-            string s2;
+            string url;
             string prefix = "https://api.easyecom.io/";
             switch (urltype)
             {
                 case url_type.AccessToken:
-                    s2 = prefix + "access/token";
+                    url = prefix + "access/token";
                     break;
                 case url_type.GetOrder:
-                    s2 = prefix + "orders/V2/getAllOrders";
+                    url = prefix + "orders/V2/getAllOrders";
                     break;
                 case url_type.GetReturnOrder:
-                    s2 = prefix + "orders/getAllReturns";
+                    url = prefix + "orders/getAllReturns";
                     break;
                 case url_type.GetItem:
-                    s2 = prefix + "Products/GetProductMaster?custom_fields=1";
+                    url = prefix + "Products/GetProductMaster?custom_fields=1";
                     break;
                 case url_type.BulkInventoryUpdate:
                     // The API key is appended to this URL in postData, which is why the prefix
                     // ends with "=".
-                    s2 = prefix + "inventory/bulkInventoryUpdate?xapikey=";
+                    url = prefix + "inventory/bulkInventoryUpdate?xapikey=";
                     break;
                 default:
                     return "";
             }
-            return s2;
+            return url;
         }
 
 
