@@ -452,7 +452,7 @@ namespace Integration
                                         string to_date = "",
                                         string nextUrl = "",
                                         string market_place_ids = "",
-                    bool filer_on_invoice_date = false)
+                    bool filter_on_invoice_date = false)
         {
             string url2 = GetURL(urltype);
             if (urltype == url_type.GetOrder)
@@ -468,7 +468,7 @@ namespace Integration
                     // Dates are widened to whole days. A from_date and to_date on the same day
                     // cover 00:00:00 to 23:59:59 of that day. The invoice filter asks only for
                     // status 7, the other filter for statuses 7 and 10.
-                    if (filer_on_invoice_date)
+                    if (filter_on_invoice_date)
                         url2 = url2 + "?invoice_end_date=" + IntegrationConvert.ToDateTimeFromString(to_date).ToString("yyyy-MM-dd 23:59:59") +
                                         "&invoice_start_date=" + IntegrationConvert.ToDateTimeFromString(from_date).ToString("yyyy-MM-dd 00:00:00") + "&status_id=7";
                     else
