@@ -122,7 +122,7 @@ namespace Integration
             string token = ret_val.Message;
             ABLogger.LogInfo(MethodBase.GetCurrentMethod(), "Transaction Step 1: BulkInventoryUpdate: Token: ***", "EasyEcom");
 
-            List<List<InventoryUpdateInfo>> list_of_list = new List<List<InventoryUpdateInfo>>();
+            List<List<InventoryUpdateInfo>> batches = new List<List<InventoryUpdateInfo>>();
             List<InventoryUpdateInfo> list = new List<InventoryUpdateInfo>();
             foreach (var item in details)
             {
@@ -131,23 +131,23 @@ namespace Integration
                 // 500, 500 and 203.
                 if (list.Count == 500)
                 {
-                    list_of_list.Add(list);
+                    batches.Add(list);
                     list = new List<InventoryUpdateInfo>();
                 }
             }
             // Keeps the last partial batch; it is never empty, because a full batch was just
             // closed and a new list started.
             if (list.Count > 0)
-                list_of_list.Add(list);
+                batches.Add(list);
 
 
             // A failed batch returns at once. Batches already sent stay applied on the service,
             // and later ones are not sent.
-            foreach (var ll in list_of_list)
+            foreach (var batch in batches)
             {
                 // The request body is {"skus":[{"sku":...,"quantity":...},...]}, wrapped around
                 // the serialized batch.
-                string dataString = @"{""skus"":" + IntegrationConvert.ClassToJson(ll) + "}";
+                string dataString = @"{""skus"":" + IntegrationConvert.ClassToJson(batch) + "}";
 
                 var response = postData(
                     url_type.BulkInventoryUpdate,
