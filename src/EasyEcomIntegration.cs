@@ -454,14 +454,14 @@ namespace Integration
                                         string market_place_ids = "",
                     bool filter_on_invoice_date = false)
         {
-            string url2 = GetURL(urltype);
+            string url = GetURL(urltype);
             if (urltype == url_type.GetOrder)
             {
                 // A nextUrl already carries the query of the first request, so the date, status
                 // and marketplace filters are not added again.
                 if (!String.IsNullOrWhiteSpace(nextUrl))
                 {
-                    url2 = "https://api.easyecom.io/" + nextUrl;
+                    url = "https://api.easyecom.io/" + nextUrl;
                 }
                 else
                 {
@@ -469,35 +469,35 @@ namespace Integration
                     // cover 00:00:00 to 23:59:59 of that day. The invoice filter asks only for
                     // status 7, the other filter for statuses 7 and 10.
                     if (filter_on_invoice_date)
-                        url2 = url2 + "?invoice_end_date=" + IntegrationConvert.ToDateTimeFromString(to_date).ToString("yyyy-MM-dd 23:59:59") +
+                        url = url + "?invoice_end_date=" + IntegrationConvert.ToDateTimeFromString(to_date).ToString("yyyy-MM-dd 23:59:59") +
                                         "&invoice_start_date=" + IntegrationConvert.ToDateTimeFromString(from_date).ToString("yyyy-MM-dd 00:00:00") + "&status_id=7";
                     else
-                        url2 = url2 + "?end_date=" + IntegrationConvert.ToDateTimeFromString(to_date).ToString("yyyy-MM-dd 23:59:59") +
+                        url = url + "?end_date=" + IntegrationConvert.ToDateTimeFromString(to_date).ToString("yyyy-MM-dd 23:59:59") +
                                         "&start_date=" + IntegrationConvert.ToDateTimeFromString(from_date).ToString("yyyy-MM-dd 00:00:00") + "&status_id=7,10";
                     // Leaving out marketplaceId, rather than sending it empty, is what lets all
                     // marketplaces through.
                     if (!string.IsNullOrWhiteSpace(market_place_ids))
-                        url2 = url2 + "&marketplaceId=" + market_place_ids;
+                        url = url + "&marketplaceId=" + market_place_ids;
                 }
             }
             else if (urltype == url_type.GetReturnOrder)
             {
                 // Return orders follow the same rule: a nextUrl replaces the whole query.
                 if (!String.IsNullOrWhiteSpace(nextUrl))
-                    url2 = "https://api.easyecom.io/" + nextUrl;
+                    url = "https://api.easyecom.io/" + nextUrl;
                 else
-                    url2 = url2 + "?credit_note_end_date=" + IntegrationConvert.ToDateTimeFromString(to_date).ToString("yyyy-MM-dd 23:59:59") +
+                    url = url + "?credit_note_end_date=" + IntegrationConvert.ToDateTimeFromString(to_date).ToString("yyyy-MM-dd 23:59:59") +
                                     "&credit_note_start_date=" + IntegrationConvert.ToDateTimeFromString(from_date).ToString("yyyy-MM-dd 00:00:00");
             }
 
             else if (urltype == url_type.BulkInventoryUpdate)
             {
-                url2 += api_key;
+                url += api_key;
             }
 
             // The key is part of the bulk update URL, so the log shows the bare URL followed by
             // "***".
-            string logUrl = urltype == url_type.BulkInventoryUpdate ? GetURL(urltype) + "***" : url2;
+            string logUrl = urltype == url_type.BulkInventoryUpdate ? GetURL(urltype) + "***" : url;
             // The token request body holds the password and its response the token, so both are
             // masked in the logs.
             string logData = urltype == url_type.AccessToken ? "***" : dataString;
@@ -509,7 +509,7 @@ namespace Integration
                 // Both settings apply to the whole process, not only to this request.
                 System.Net.ServicePointManager.Expect100Continue = true;
                 System.Net.ServicePointManager.SecurityProtocol = System.Net.SecurityProtocolType.Tls12;
-                var request = WebRequest.Create(url2);
+                var request = WebRequest.Create(url);
                 // Timeout is in milliseconds: 12,000,000 ms is 200 minutes.
                 request.Timeout = 12000000;
                 request.ContentType = "application/json";
