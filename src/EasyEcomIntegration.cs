@@ -545,8 +545,6 @@ namespace Integration
                         streamWriter.Write(dataString);
                     }
 
-                    returnString = string.Empty;
-
                     using (var urlResponse = new StreamReader(request.GetResponse().GetResponseStream()))
                     {
                         returnString = urlResponse.ReadToEnd();
