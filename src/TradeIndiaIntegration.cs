@@ -44,8 +44,7 @@ namespace Integration
             // Turns "dd/MM/yyyy HH:mm:ss" into "yyyy-MM-dd" by reordering the slash parts and
             // dropping the time. Input with fewer than three slash parts throws
             // IndexOutOfRangeException, which GetURL catches.
-            string vdate = dateparts[2] + "-" + dateparts[1] + "-" + dateparts[0];
-            return vdate;
+            return dateparts[2] + "-" + dateparts[1] + "-" + dateparts[0];
         }
 
         private enum url_type { GetLead };
@@ -204,8 +203,7 @@ namespace Integration
                 case "November":month = 11;break;
                 case "December":month = 12;break;
             }
-            DateTime de = new DateTime(year, month, day);
-            return de;
+            return new DateTime(year, month, day);
         }
     }
 }
