@@ -92,7 +92,6 @@ namespace Integration
                 req.ContentType = "application/json";
                 req.Method = "GET";
 
-                response = string.Empty;
                 using (var reader = new StreamReader(req.GetResponse().GetResponseStream()))
                 {
                     response = reader.ReadToEnd();
