@@ -117,7 +117,6 @@ namespace Integration
         }
         public static IntegrationRetObject SaveLead(IntegrationSetup setup, string from_date, string to_date)
         {
-            Newtonsoft.Json.Linq.JObject jresult = new JObject();
             try
             {
                 Log("Step 1: setup: " + (setup == null ? "" : "user_id: " + setup.user_id + ", profile_id: " + setup.profile_id) + ", from_date: " + from_date + ", to_date: " + to_date);
