@@ -19,23 +19,23 @@ namespace Integration
         /// </summary>
         public static String GetDate(String WooCommerce_date)
         {
-            DateTime? D = null;
+            DateTime? date = null;
 
             try
             {
-                D = DateTime.Parse(WooCommerce_date);
+                date = DateTime.Parse(WooCommerce_date);
             }
             catch (Exception)
             {
                 // The fallback needs a 'T' plus three '-' parts and three ':' parts. A missing
                 // part throws IndexOutOfRangeException, which nothing here catches, so it reaches
                 // the caller. A null input also throws.
-                String[] D_DT = WooCommerce_date.Split('T');
-                String[] D_D = D_DT[0].Split('-');
-                String[] D_T = D_DT[1].Split(':');
-                D = new DateTime(IntegrationConvert.ToInt32(D_D[0]), IntegrationConvert.ToInt32(D_D[1]), IntegrationConvert.ToInt32(D_D[2]), IntegrationConvert.ToInt32(D_T[0]), IntegrationConvert.ToInt32(D_T[1]), IntegrationConvert.ToInt32(D_T[2]));
+                String[] dateAndTime = WooCommerce_date.Split('T');
+                String[] dateParts = dateAndTime[0].Split('-');
+                String[] timeParts = dateAndTime[1].Split(':');
+                date = new DateTime(IntegrationConvert.ToInt32(dateParts[0]), IntegrationConvert.ToInt32(dateParts[1]), IntegrationConvert.ToInt32(dateParts[2]), IntegrationConvert.ToInt32(timeParts[0]), IntegrationConvert.ToInt32(timeParts[1]), IntegrationConvert.ToInt32(timeParts[2]));
             }
-            return IntegrationConvert.ToDateTimeString((DateTime)D);
+            return IntegrationConvert.ToDateTimeString((DateTime)date);
         }
 
         [DataContract()]
