@@ -273,17 +273,17 @@ namespace Integration
                 return new IntegrationRetObject(IntegrationReturnCode.Error, resp);
             }
 
-            dynamic obj = IntegrationConvert.JsonToDynamicObject(resp);
-            if (obj == null)
+            dynamic result = IntegrationConvert.JsonToDynamicObject(resp);
+            if (result == null)
             {
                 return new IntegrationRetObject(IntegrationReturnCode.Error, "Unable to cast in dynamic object");
             }
 
             // A missing code field counts as not 200, so a response without it is reported as an
             // error.
-            if (obj.code != 200)
+            if (result.code != 200)
             {
-                return new IntegrationRetObject(IntegrationReturnCode.Error, IntegrationConvert.ToString(obj.message));
+                return new IntegrationRetObject(IntegrationReturnCode.Error, IntegrationConvert.ToString(result.message));
             }
 
             return new IntegrationRetObject(IntegrationReturnCode.Ok, "");
@@ -330,14 +330,14 @@ namespace Integration
                 return new IntegrationRetObject(IntegrationReturnCode.Error, resp);
             }
 
-            dynamic obj = IntegrationConvert.JsonToDynamicObject(resp);
-            if (obj == null)
+            dynamic result = IntegrationConvert.JsonToDynamicObject(resp);
+            if (result == null)
             {
                 return new IntegrationRetObject(IntegrationReturnCode.Error, "Unable to cast in dynamic object");
             }
             log("Cast in Object");
 
-            dynamic objResultList = obj.resultList;
+            dynamic objResultList = result.resultList;
             // An absent or empty resultList is reported as an error with "0 GRN", so a date range
             // with no stock cannot be told apart from a failure by return code alone.
             if (objResultList == null)
@@ -348,12 +348,12 @@ namespace Integration
             {
                 return new IntegrationRetObject(IntegrationReturnCode.Error, "0 GRN");
             }
-            log("obj.resultList.Count: " + obj.resultList.Count);
+            log("obj.resultList.Count: " + result.resultList.Count);
 
             List<ResponseGRN> lstGRN = new List<ResponseGRN>();
             // Only billing, material, serial number, price, date, brand and quantity are copied;
             // every other ResponseGRN field stays null or 0 in the returned JSON.
-            foreach (dynamic o in obj.resultList)
+            foreach (dynamic o in result.resultList)
             {
                 ResponseGRN rec = new ResponseGRN();
                 rec.billingDocument = o.billingDocument;
@@ -369,7 +369,7 @@ namespace Integration
 
             IntegrationRetObject r = new IntegrationRetObject(IntegrationReturnCode.Ok, "");
             r.JsonDataTable = IntegrationConvert.ClassToJson(lstGRN);
-            if (IntegrationConvert.ToInt32(obj.totalPage) > pageNo)
+            if (IntegrationConvert.ToInt32(result.totalPage) > pageNo)
             {
                 r.JsonDataTableExtn = "Continue";
             }
