@@ -143,7 +143,7 @@ namespace Integration
                 // Only WebException is caught here; any other exception propagates to the caller
                 // after the finally block runs.
                 if (ex.Response != null) ex.Response.Close();
-                ABLogger.LogException(MethodInfo.GetCurrentMethod(), (WebException)ex, ex.Message + " postData: url " + url + ", dataString: " + MaskSecrets(dataString), "");
+                ABLogger.LogException(MethodInfo.GetCurrentMethod(), ex, ex.Message + " postData: url " + url + ", dataString: " + MaskSecrets(dataString), "");
             }
             finally
             {
