@@ -284,12 +284,12 @@ namespace Integration
             string DataString = Integration.IntegrationConvert.ClassToJson(input);
             ABLogger.LogInfo(MethodInfo.GetCurrentMethod(), "Class: " + MaskSecrets(DataString), "CBMS_");
 
-            string str = postData(GetURL(URLType.PostBill), DataString);
-            if (string.IsNullOrWhiteSpace(str)) return new IntegrationRetObject(IntegrationReturnCode.Error, "Blank response");
-            ABLogger.LogInfo(MethodInfo.GetCurrentMethod(), "Response: " + str, "CBMS_");
+            string response = postData(GetURL(URLType.PostBill), DataString);
+            if (string.IsNullOrWhiteSpace(response)) return new IntegrationRetObject(IntegrationReturnCode.Error, "Blank response");
+            ABLogger.LogInfo(MethodInfo.GetCurrentMethod(), "Response: " + response, "CBMS_");
             // The response body is parsed as a number and each known code maps to an error
             // message. Only 200 is a success.
-            switch (IntegrationConvert.ToInt64(str))
+            switch (IntegrationConvert.ToInt64(response))
             {
                 case 100:
                     return new IntegrationRetObject(IntegrationReturnCode.Error, "API credentials do not match");
@@ -306,7 +306,7 @@ namespace Integration
             }
             // Any code not listed, including non-numeric text, is an error that carries the
             // response.
-            return new IntegrationRetObject(IntegrationReturnCode.Error, "Unexpected response: " + str);
+            return new IntegrationRetObject(IntegrationReturnCode.Error, "Unexpected response: " + response);
         }
         /// <summary>
         /// Same code mapping as PostBill, but the request is not logged here because postData
@@ -315,9 +315,9 @@ namespace Integration
         public static IntegrationRetObject PostReturn(ReturnInput input)
         {
             string DataString = Integration.IntegrationConvert.ClassToJson(input);
-            string str = postData(GetURL(URLType.PostReturn), DataString);
-            if (string.IsNullOrWhiteSpace(str)) return new IntegrationRetObject(IntegrationReturnCode.Error, "Blank response");
-            switch (IntegrationConvert.ToInt64(str))
+            string response = postData(GetURL(URLType.PostReturn), DataString);
+            if (string.IsNullOrWhiteSpace(response)) return new IntegrationRetObject(IntegrationReturnCode.Error, "Blank response");
+            switch (IntegrationConvert.ToInt64(response))
             {
                 case 100:
                     return new IntegrationRetObject(IntegrationReturnCode.Error, "API credentials do not match");
@@ -333,7 +333,7 @@ namespace Integration
                     return new IntegrationRetObject(IntegrationReturnCode.Ok, "");
             }
             // Unlisted codes are errors, just as in PostBill.
-            return new IntegrationRetObject(IntegrationReturnCode.Error, "Unexpected response: " + str);
+            return new IntegrationRetObject(IntegrationReturnCode.Error, "Unexpected response: " + response);
         }
     }
 }
