@@ -25,11 +25,10 @@ namespace Integration
             var request = new RestRequest("", Method.POST);
             request.AddHeader("Content-Type", "application/json");
             request.AddHeader("x-goog-api-key", setup.api_key);
-            // Despite its name, this holds plain extracted text, not Base64.
-            var pdfBase64 = "";
+            var statementText = "";
             if (file_Path.ToUpper().EndsWith(".PDF"))
             {
-                pdfBase64 = ExtractTextFromPdf(file_Path);
+                statementText = ExtractTextFromPdf(file_Path);
             }
             var jsonBody = JsonConvert.SerializeObject(new
             {
@@ -46,7 +45,7 @@ namespace Integration
                                 " Some of bank statement may have separate column for Debit Amount/withdrawl  and Credit Amount/Deposit and you may need to abstract Debit_Credit based on amount is in Debit Amount/withdrawl column then 'Dr.' else 'Cr.' column while some may have direct debit_credit/dr_cr column and then only one amount column. "+
                                 " Debit Amount/withdrawl  and Credit Amount/Deposit are two separate column , take amount from these where available "+
                                 "  need to identify Cheque number column can have different heading like ref no etc need to match nearest. you are intelligent to identify cheque/bank reference column in data "+
-                                "Remark may also have different headings like description , details etc should be more than 20 character text column, trans_id is short of unique id, some bank will have while other may not try to identify best match id is also short of unique id, some bank will have while other may not try to identify best match \n\n"+ pdfBase64 }
+                                "Remark may also have different headings like description , details etc should be more than 20 character text column, trans_id is short of unique id, some bank will have while other may not try to identify best match id is also short of unique id, some bank will have while other may not try to identify best match \n\n"+ statementText }
                         }
                     }
                 }
