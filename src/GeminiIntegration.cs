@@ -62,7 +62,7 @@ namespace Integration
             }
             var ret_obj = new IntegrationRetObject(IntegrationReturnCode.Ok, "");  
             // Stores the model's raw text answer, which may not be valid JSON, unchanged.
-            ret_obj.JsonDataTable = ExtractPartsArray(response.Content);
+            ret_obj.JsonDataTable = ExtractAnswerText(response.Content);
             if (ret_obj.JsonDataTable == "")
             {
                 return new IntegrationRetObject(IntegrationReturnCode.Error, "No answer text in the response: " + response.Content);
@@ -76,15 +76,15 @@ namespace Integration
         /// Returns the text of the first part of the first candidate. A missing node or unparsable
         /// JSON yields an empty string instead of throwing.
         /// </summary>
-        private static string ExtractPartsArray(string jsonResponse)
+        private static string ExtractAnswerText(string jsonResponse)
         {
             try
             {
                 var jsonObject = JObject.Parse(jsonResponse);
-                var partsArray = jsonObject["candidates"]?[0]?["content"]?["parts"]?[0]?["text"]?.ToString();
-                if (!string.IsNullOrEmpty(partsArray))
+                var answerText = jsonObject["candidates"]?[0]?["content"]?["parts"]?[0]?["text"]?.ToString();
+                if (!string.IsNullOrEmpty(answerText))
                 {
-                    return partsArray;
+                    return answerText;
                 }
                 return "";
             }
