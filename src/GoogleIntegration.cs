@@ -101,11 +101,11 @@ namespace Integration
 
             string result = postData(url_type.GetCoordinates, google_api_key, "", "", pin_code);
 
-            dynamic obj;
-            obj = IntegrationConvert.JsonToDynamicObject(result);
+            dynamic geocode;
+            geocode = IntegrationConvert.JsonToDynamicObject(result);
 
 
-            if (obj == null)
+            if (geocode == null)
             {
                 ABLogger.LogException(MethodBase.GetCurrentMethod(), null, "Google API Get Coordinates Failure : " + result, "");
                 return new IntegrationRetObject(IntegrationReturnCode.Error, "unable to cast in response, Response is " + result);
@@ -113,7 +113,7 @@ namespace Integration
 
             // The status is compared through the dynamic object, so a missing status field also
             // fails this check and returns Error.
-            if (obj.status != "OK")
+            if (geocode.status != "OK")
             {
                 ABLogger.LogException(MethodBase.GetCurrentMethod(), null, "Google API Get Coordinates Failure : " + result, "");
                 return new IntegrationRetObject(IntegrationReturnCode.Error, "Google API Get Coordinates : Status is not OK " + result);
@@ -122,8 +122,8 @@ namespace Integration
             IntegrationRetObject resIntegrationRetObject = new IntegrationRetObject(IntegrationReturnCode.Ok, "");
             // This indexes results[0] directly; it is only reached when status is OK. Latitude
             // goes into JsonDataTable and longitude into JsonDataTableExtn.
-            resIntegrationRetObject.JsonDataTable = obj.results[0].geometry.location.lat;
-            resIntegrationRetObject.JsonDataTableExtn = obj.results[0].geometry.location.lng;
+            resIntegrationRetObject.JsonDataTable = geocode.results[0].geometry.location.lat;
+            resIntegrationRetObject.JsonDataTableExtn = geocode.results[0].geometry.location.lng;
 
             return resIntegrationRetObject;
         }
