@@ -162,7 +162,7 @@ namespace Integration
             if (string.IsNullOrWhiteSpace(output))
                 return new IntegrationRetObject(IntegrationReturnCode.Error, "Google API Get Location : " + result);
             IntegrationRetObject resIntegrationRetObject = new IntegrationRetObject(IntegrationReturnCode.Ok, "");
-            resIntegrationRetObject.JsonDataTable = IntegrationConvert.ToString(output);
+            resIntegrationRetObject.JsonDataTable = output;
             return resIntegrationRetObject;
         }
 
