@@ -80,7 +80,7 @@ namespace Integration
 
                 return result;
             }
-            catch (Exception ex)
+            catch (Exception)
             {
             }
             // Any failure while creating or reading the request leaves result empty, and callers
@@ -154,7 +154,7 @@ namespace Integration
             {
                 output = ParseGoogleMapsResponse(result);
             }
-            catch (Exception ex)
+            catch (Exception)
             { }
 
             // Parsing yields an empty string when status is not OK or results is empty, for
