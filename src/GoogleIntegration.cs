@@ -20,9 +20,9 @@ namespace Integration
 
             switch (urltype)
             {
-                case Integration.GoogleIntegration.url_type.GetLocation:
+                case url_type.GetLocation:
                     return "https://maps.google.com/maps/api/geocode/json?latlng=<Latitude>,<Longitude>&sensor=false&key=<APIKey>";
-                case Integration.GoogleIntegration.url_type.GetCoordinates:
+                case url_type.GetCoordinates:
                     return "https://maps.googleapis.com/maps/api/geocode/json?address=<PINCODE>&key=<APIKey>";
                 default:
                     return "";
