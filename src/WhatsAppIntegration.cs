@@ -138,8 +138,8 @@ namespace Integration
                                         {
                                             file = wc.DownloadData(attachment);
                                         }
-                                        var aa = attachment.Split('/');
-                                        fileName = aa[aa.Length - 1];
+                                        var urlParts = attachment.Split('/');
+                                        fileName = urlParts[urlParts.Length - 1];
                                     }
                                     else
                                     {
