@@ -42,17 +42,17 @@ namespace Integration
             System.IO.Stream dataStream = null;
             try
             {
-                byte[] Result = System.Text.Encoding.UTF8.GetBytes(dataString);
+                byte[] body = System.Text.Encoding.UTF8.GetBytes(dataString);
                 ServicePointManager.SecurityProtocol = SecurityProtocolType.Tls12;
                 System.Net.WebRequest objRequest = System.Net.WebRequest.Create(url_send_whatsapp);
                 objRequest.Timeout = 30000;
                 objRequest.ContentType = "application/json,multipart/form-data";
                 objRequest.Method = "POST";
-                objRequest.ContentLength = Result.Length;
+                objRequest.ContentLength = body.Length;
 
                 objRequest.Headers.Add("Authorization", "Basic <BASIC_AUTH_TOKEN>");
                 dataStream = objRequest.GetRequestStream();
-                dataStream.Write(Result, 0, Result.Length);
+                dataStream.Write(body, 0, body.Length);
                 dataStream.Close();
 
                 objResponse = objRequest.GetResponse();
