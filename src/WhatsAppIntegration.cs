@@ -112,7 +112,7 @@ namespace Integration
             }
             try
             {
-                foreach (string _phone_num in destList)
+                foreach (string recipients in destList)
                 {
 
                     request = new RestRequest(Method.POST);
@@ -151,14 +151,14 @@ namespace Integration
                             }
                         }
                     }
-                    if (_phone_num.Contains("@"))
+                    if (recipients.Contains("@"))
                     {
                         request.AddParameter("receiverMobileNo", "");
-                        request.AddParameter("recipientIds", _phone_num.TrimEnd(','));
+                        request.AddParameter("recipientIds", recipients.TrimEnd(','));
                     }
                     else
                     {
-                        request.AddParameter("receiverMobileNo", _phone_num.TrimEnd(','));
+                        request.AddParameter("receiverMobileNo", recipients.TrimEnd(','));
                     }
                     IRestResponse response = client.Execute(request);
                     if (!response.IsSuccessful)
