@@ -216,11 +216,11 @@ namespace Integration
                 MsgRequest.Timeout = 12000000;
                 MsgRequest.ContentType = "application/json";
                 System.Net.WebResponse objMsgResponse = null;
-                bool boolSendFailed = false;
+                bool writeBody = false;
                 MsgRequest.Method = "POST";
-                boolSendFailed = true;
+                writeBody = true;
                 MsgRequest.ContentLength = new UTF8Encoding(false).GetByteCount(dataString);
-                if (boolSendFailed)
+                if (writeBody)
                 {
                     try
                     {
@@ -277,11 +277,11 @@ namespace Integration
                 MsgRequest.Timeout = 12000000;
                 MsgRequest.ContentType = "application/json";
                 System.Net.WebResponse objMsgResponse = null;
-                bool boolSendFailed = false;
+                bool writeBody = false;
                 MsgRequest.Method = "POST";
-                boolSendFailed = true;
+                writeBody = true;
                 MsgRequest.ContentLength = new UTF8Encoding(false).GetByteCount(dataString);
-                if (boolSendFailed)
+                if (writeBody)
                 {
                     try
                     {
